@@ -13,29 +13,27 @@ namespace ScorchedNetworkMessages
         }
 
         /// <summary>
-        /// Reads the slot, then three floats for the destination. Tank is not part of the wire
-        /// format and stays 0 after parsing.
+        /// Reads the tank, then three floats for the destination.
         /// </summary>
         public TankMoving(NetIncomingMessage message) : base(message)
         {
-            Slot = message.ReadInt16();
+            Tank = message.ReadInt32();
 
             float x = message.ReadFloat();
             float y = message.ReadFloat();
             float z = message.ReadFloat();
             Destination = new Vector3(x, y, z);
         }
-        public short Slot;
         public int Tank;
         public Vector3 Destination;
 
         /// <summary>
-        /// Writes the slot and Destination in X, Y, Z order to match the reading constructor.
+        /// Writes the tank and Destination in X, Y, Z order to match the reading constructor.
         /// </summary>
         public override NetOutgoingMessage ToNetOutgoingMessage(NetPeer peer)
         {
             NetOutgoingMessage message = base.ToNetOutgoingMessage(peer);
-            message.Write(Slot);
+            message.Write(Tank);
             message.Write(Destination.X);
             message.Write(Destination.Y);
             message.Write(Destination.Z);            

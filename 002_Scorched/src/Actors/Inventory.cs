@@ -367,7 +367,7 @@ namespace Scorched.Actors
             {
                 SelectedShield = Shields[0].Name;
                 ActiveShield = Shield.CreateShield(SelectedShield, Shields[0].Value, owner);
-                Scorched.Network.NetworkHandler.SendMessage(new ScorchedNetworkMessages.ShieldActivated
+                global::Scorched.Network.NetworkHandler.SendMessage(new ScorchedNetworkMessages.ShieldActivated
                 {
                     From = (short)owner.Id,
                     Shield = ActiveShield.ToString(),
@@ -392,7 +392,7 @@ namespace Scorched.Actors
                             hp = Shields[0].Value;
                         }
                         ActiveShield = Shield.CreateShield(SelectedShield, hp, owner);
-                        Scorched.Network.NetworkHandler.SendMessage(new ScorchedNetworkMessages.ShieldActivated
+                        global::Scorched.Network.NetworkHandler.SendMessage(new ScorchedNetworkMessages.ShieldActivated
                         {
                             From = (short)owner.Id,
                             Shield = ActiveShield.ToString(),

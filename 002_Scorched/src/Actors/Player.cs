@@ -11,6 +11,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Actors
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Local player's per-frame input: picking and committing a move destination, and the countdown
     /// that fires a turn automatically when left unfired.
@@ -103,7 +104,7 @@ namespace Scorched.Actors
                 if (TimeTilAutofire.TotalSeconds <= 5 && TimeTilAutofire.TotalSeconds > 0)
                 {
                     // Seconds truncates, so 4.7s left shows as "Autofiring in 4".
-                    Scorched.Hud.Hud.ShowInfoText("Autofiring in " + TimeTilAutofire.Seconds, TimeTilAutofire);
+                    global::Scorched.Hud.Hud.ShowInfoText("Autofiring in " + TimeTilAutofire.Seconds, TimeTilAutofire);
                 }
 
                 if (TimeTilAutofire < TimeSpan.Zero)

@@ -18,12 +18,12 @@ using Scorched.Planet;
 using Scorched.Utils;
 using Scorched.World;
 
-using System.Windows.Forms;
 using System.Text;
 #endregion
 
 namespace Scorched.GameStates
 {
+    using static global::Scorched.Scorched;
 	#region Class implementation
 
 	/// <summary>
@@ -990,7 +990,7 @@ namespace Scorched.GameStates
 			else if (rectChatInput.Contains(mouseOn))
 			{
 				// Chat input field
-				Cursor.Current = Cursors.IBeam;
+				Mouse.SetCursor(MouseCursor.IBeam);
 				if (leftButtonDown && currentButtonDown == Buttons.None)
 				{
 					// Set this button as active
@@ -2083,7 +2083,7 @@ namespace Scorched.GameStates
 			{
 				GameInfo.SimultaneousTurns = !GameInfo.SimultaneousTurns;
 				AudioPlayer.PlaySound(clickSoundEffect);
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2103,7 +2103,7 @@ namespace Scorched.GameStates
 				AudioPlayer.PlaySound(clickSoundEffect);
 				// The shadow map is rebuilt because the lighting depends on the time of day.
 				ShadowMap.UpdateShadowMap();
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2122,7 +2122,7 @@ namespace Scorched.GameStates
 				SkyDome.TimeOfDay = GameInfo.TimeOfDay;
 				AudioPlayer.PlaySound(clickSoundEffect);
 				ShadowMap.UpdateShadowMap();
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2190,7 +2190,7 @@ namespace Scorched.GameStates
 				// Re-placing the sliders snaps the rounds knob to the position of the whole number
 				// of rounds just chosen.
 				SetGameInfoSliders(GameInfo);
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2199,7 +2199,7 @@ namespace Scorched.GameStates
 			if (GameInfo.IsHost)
 			{
 				UpdateStartingMoney();
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2211,7 +2211,7 @@ namespace Scorched.GameStates
 				// stupid AI.
 				float percentageValue = (rectSliderAiIq.X - (rectBackgroundLeft.X + 120)) / 106f;
 				GameInfo.AiAmountStupid = 1l - percentageValue;
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 
@@ -2223,7 +2223,7 @@ namespace Scorched.GameStates
 				// defensive AI.
 				float percentageValue = (rectSliderAiAggressivness.X - (rectBackgroundLeft.X + 120)) / 106f;
 				GameInfo.AiAmountDefensive = 1l - percentageValue;
-				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.LobbyStart, -1);
+				NetworkHandler.SendGameInfo(GameInfoChanged.GameStates.Lobby, -1);
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace Scorched.GameStates
         public MainMenuState()
             : base()
         {
-            mainMenu = new Scorched.MainMenu.MainMenu();
+            mainMenu = new MainMenu.MainMenu();
             Setup();
         }
 
@@ -123,7 +123,7 @@ namespace Scorched.GameStates
             // previous game.
             Scorched.GameInfo = new GameInfo();
             TankList.Setup();
-            Ai.AiList.Clear();
+            Actors.Ai.AiList.Clear();
             
             Camera.Setup(Scorched.GraphicsManager, Configuration.WorldSize);
         }

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Scorched.GameStates.Common;
-using Scorched.Networking;
 
 namespace Scorched.GameStates
 {

@@ -7,10 +7,8 @@ using Microsoft.Xna.Framework.Input;
 using Scorched.Audio;
 using Scorched.Conf;
 using Scorched.GameStates.Common;
-using Scorched.GameStates.States;
 using Scorched.Hud;
 using Scorched.Network;
-using Scorched.Network.GameInfo;
 using Scorched.Utils;
 using ScorchedNetworkMessages;
 
@@ -979,7 +977,7 @@ namespace Scorched.GameStates
             // AI tanks start ready (see Setup), so only human players hold the round back.
             bool allPlayersReady = true;
 
-            foreach (TankInfo tankInfo in Scorched.GameInfo.TankInfos)
+            foreach (GameInfo.TankInfo tankInfo in Scorched.GameInfo.TankInfos)
             {
                 if (tankInfo.IsReady == false)
                 {
@@ -1039,7 +1037,7 @@ namespace Scorched.GameStates
             selectedShieldIndex = 0;
             selectedItem = "";
 
-            foreach (TankInfo tankInfo in Scorched.GameInfo.TankInfos)
+            foreach (GameInfo.TankInfo tankInfo in Scorched.GameInfo.TankInfos)
             {
                 // Resetting readiness: AI tanks are marked ready at once and humans must press
                 // Done. Index 0 with an empty selectedItem means nothing is highlighted until the

@@ -9,7 +9,6 @@ using Scorched.Cam;
 using Scorched.Shots;
 using Scorched.Shots.Common;
 using Scorched.Shields.Common;
-using Scorched.States;
 using Scorched.Utils;
 using Scorched.Conf;
 using Scorched.Network;
@@ -964,7 +963,7 @@ namespace Scorched.Hud
 			}
 			else if (rectChatInput.Contains(mouseOn))
 			{
-				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.IBeam;
+				Mouse.SetCursor(MouseCursor.IBeam);
 				if (leftButtonDown && currentButtonDown == Buttons.None)
 				{
 					currentButtonDown = Buttons.ChatInput;

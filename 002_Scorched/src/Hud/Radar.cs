@@ -8,11 +8,11 @@ using Scorched.Cam;
 using Scorched.Conf;
 using Scorched.Shots.Common;
 using Scorched.Utils;
-using Scorched.Weapons;
 using Scorched.World;
 
 namespace Scorched.Hud
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// HUD minimap. It maps the 500x500 world onto a 105-pixel square inside the radar texture.
     /// </summary>

@@ -5,12 +5,11 @@ using Scorched.GameStates;
 using Scorched.GameStates.Common;
 using Scorched.Actors;
 using Scorched.GameStates.Common;
-using Scorched.World.Weather;
+using static Scorched.World.Weather;
 using Scorched.Network;
 using Scorched.World;
 using Scorched.Conf;
 using Scorched.Cam;
-using Scorched.World.Weather.Common;
 using Scorched.Utils;
 
 namespace Scorched.Network

@@ -123,7 +123,7 @@ namespace Scorched.Network
                         case MessageType.PlayerReady:
                             HandlePlayerReady((PlayerReady)message);
                             break;
-                        case MessageType.PausedChanged:
+                        case MessageType.PauseChanged:
                             HandlePausedChanged((PauseChanged)message);
                             break;
                         case MessageType.TankPositionChanged:
@@ -217,11 +217,11 @@ namespace Scorched.Network
                 GameInfoChanged.GameStates currentStage = GameInfoChanged.GameStates.Lobby;
                 if (Scorched.GameInfo.CurrentState == Scorched.ShopState)
                 {
-                    currentStage = GameInfoChanged.GameStates.Shopping;
+                    currentStage = GameInfoChanged.GameStates.Shop;
                 }
                 else if (Scorched.GameInfo.CurrentState == Scorched.StartRoundState)
                 {
-                    currentStage = GameInfoChanged.GameStates.StartingRound;
+                    currentStage = GameInfoChanged.GameStates.StartRound;
                 }
                 else if (Scorched.GameInfo.CurrentState == Scorched.IngameState)
                 {
@@ -328,10 +328,10 @@ namespace Scorched.Network
                     case GameInfoChanged.GameStates.Lobby:
                         Scorched.MainMenuState.NextGameState = Scorched.LobbyState;
                         break;
-                    case GameInfoChanged.GameStates.StartingRound:
+                    case GameInfoChanged.GameStates.StartRound:
                         Scorched.MainMenuState.NextGameState = Scorched.StartRoundState;
                         break;
-                    case GameInfoChanged.GameStates.Shopping:
+                    case GameInfoChanged.GameStates.Shop:
                         Scorched.MainMenuState.NextGameState = Scorched.ShopState;
                         break;
                     case GameInfoChanged.GameStates.Ingame:
@@ -355,10 +355,10 @@ namespace Scorched.Network
                         Scorched.GameInfo.CurrentState = Scorched.LobbyState;
                         Scorched.LobbyState.LoadGameInfo(Scorched.GameInfo);
                         break;
-                    case GameInfoChanged.GameStates.StartingRound:
+                    case GameInfoChanged.GameStates.StartRound:
                         Scorched.LobbyState.StartGame();
                         break;
-                    case GameInfoChanged.GameStates.Shopping:
+                    case GameInfoChanged.GameStates.Shop:
                         Scorched.GameInfo.CurrentState = Scorched.ShopState;
                         Hud.Hud.CalculateVisibleInventory();
                         Scorched.ShopState.Setup();

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Scorched.Planet
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Renders a scaled, rotated sphere with a single shader that carries colour, bump, night glow,
     /// reflection, cloud, water and atmosphere maps. LoadContent runs in the constructor, so the

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Scorched.Shots;
 using Scorched.Shots.Common;
 using Scorched.GameStates;
-using Scorched.Declarations;
 
 namespace Scorched.Shields
 {

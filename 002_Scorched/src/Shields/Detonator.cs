@@ -11,6 +11,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A shield that sets off enemy shells in flight with a 30% chance, rolled once per shell while
     /// it stays nearby.

@@ -71,13 +71,13 @@ namespace Scorched.Shields
 			foreach (var shot in ShotHandler.Shots)
 			{
 				// Rollers, cruisers and smart bombs pass through untouched, as do the owner's own
-				// shots and shots not in the Normal state, so no shot is caught twice.
+				// shots and shots no longer flying, so no shot is caught twice.
 				if (shot.ToString() != "Smart Bomb"
 				    && shot.ToString() != "Roller"
 				    && shot.ToString() != "Large Roller"
 				    && shot.ToString() != "Cruiser"
 					&& shot.ToString() != "Mega Cruiser"
-				    && shot.CurrentState == ShotStates.Normal
+				    && shot.CurrentState == Shot.State.Flying
 				    && shot.Shooter != TankId
 				    && InProximity(shot))
 				{

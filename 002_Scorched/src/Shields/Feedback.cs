@@ -11,6 +11,7 @@ using Scorched.Audio;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shield that reverses the velocity of enemy shots that come within the shield radius, sending
     /// them back along their path.

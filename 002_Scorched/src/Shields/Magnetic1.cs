@@ -10,6 +10,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shield that pushes enemy shells upward while they fly within a cylinder above the owner.
     /// </summary>

@@ -3,6 +3,7 @@ using Scorched.Actors;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A stronger Magnetic1: 45 upward speed per second, and GetAbsorbFactor returns 0.5 instead of
     /// 1.

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A shield that bounces incoming shells by flipping their vertical speed, at most once per
     /// shot.

@@ -5,6 +5,7 @@ using Scorched.Actors;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Reflect1 with a higher MaxAlpha, its own shield shader and a different absorb factor.
     /// </summary>

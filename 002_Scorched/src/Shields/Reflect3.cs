@@ -1,9 +1,10 @@
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     using Microsoft.Xna.Framework;
-    using Scorched.Actors;
-    using Scorched.Conf;
-    using Scorched.Shots.Common;
+    using global::Scorched.Actors;
+    using global::Scorched.Conf;
+    using global::Scorched.Shots.Common;
     using Microsoft.Xna.Framework.Graphics;
 
     /// <summary>

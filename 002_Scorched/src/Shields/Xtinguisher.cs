@@ -14,6 +14,7 @@ using Scorched.Hud;
 
 namespace Scorched.Shields
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shield that catches enemy flying shots within range, deletes them and adds one of each type
     /// to its owner's inventory.

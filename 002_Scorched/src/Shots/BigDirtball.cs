@@ -8,6 +8,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that throws a large dirt mound of radius 24 and deals no damage.
     /// </summary>

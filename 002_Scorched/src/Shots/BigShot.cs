@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Scorched.Custom.Shaders.ExplosionEffect;
 
 namespace Scorched.Shots
 {

@@ -11,6 +11,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A shell that, on first impact, bursts into seven sub-shells and keeps flying itself as an
     /// eighth.

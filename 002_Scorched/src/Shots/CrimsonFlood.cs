@@ -8,6 +8,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Lava that re-spreads from its stopping point until ShotsLeft reaches zero.
     /// </summary>

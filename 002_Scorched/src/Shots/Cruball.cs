@@ -11,6 +11,7 @@ using Scorched.Actors;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that rolls along the ground after landing and piles up dirt where it stops. It goes off
     /// near a tank or mine, or once its roll distance is used up.

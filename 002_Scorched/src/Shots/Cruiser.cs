@@ -12,6 +12,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shell that rolls along the terrain after landing and explodes near a tank or mine, or after
     /// 800 units of travel.

@@ -9,6 +9,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A weapon that never flies: it is created already exploding, and each of its three phases
     /// lasts 1.5 s, 4.5 s in all.

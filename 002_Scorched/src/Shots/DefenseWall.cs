@@ -4,8 +4,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Scorched.Attributes;
-using Scorched.ScorchedXNA;
 using Scorched.Shots.Common;
 using Scorched.Utils;
 
@@ -13,6 +11,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
 	/// <summary>
 	/// Raises a plastic ridge across the shot's path. It is 20 units long, full height within
 	/// thicknessTop of its centre line, and fades out over a further thicknessBase.

@@ -9,6 +9,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that scoops a cone-shaped pit out of the terrain around its impact point and deals no
     /// damage.

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Scorched.Cam;
 using Microsoft.Xna.Framework;
 using Scorched.Conf;
-using Scorched.Effects.ShaderFx;
 using Scorched.World;
 
 namespace Scorched.Shots {

@@ -6,6 +6,7 @@ using Scorched.Conf;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that piles dirt instead of digging: the negative removal factor adds terrain, and it
     /// deals no damage.

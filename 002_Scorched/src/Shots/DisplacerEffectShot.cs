@@ -14,6 +14,7 @@ using Scorched.Shields.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Visual-only shot that spirals in toward a centre point, doing no damage, lighting nothing
     /// and removing no dirt.

@@ -4,8 +4,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Scorched.Attributes;
-using Scorched.ScorchedXNA;
 using Scorched.Shots.Common;
 using Scorched.Utils;
 
@@ -13,6 +11,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
 	/// <summary>
 	/// Raises a round patch of ground over ExplodeTotalTime instead of drawing a blast. The rise is
 	/// full inside the initial radius and fades to zero by the maximum radius.

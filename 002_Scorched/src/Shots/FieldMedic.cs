@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Scorched.Audio;
 using Scorched.Conf;
-using Scorched.Shots.Common.ParticleEngine.ParticleControllers;
 using Scorched.Actors;
 using Scorched.Network;
 using ScorchedNetworkMessages;

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using Scorched;
-using Scorched.Effekte;
-using Scorched.Misc;
 using Scorched.Shots.Common;
 #endregion
 

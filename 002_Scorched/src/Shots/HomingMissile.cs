@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Audio;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A missile that stops dead and switches to homing once it passes within homingRange of a live
     /// tank other than the shooter. isHoming travels in the serialized form so the peers agree.

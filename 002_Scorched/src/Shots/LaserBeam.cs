@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Scorched.Cam;
 using Scorched.Conf;
 using Scorched.Actors;
-using Scorched.Custom.Shaders.ExplosionEffect;
 using Scorched.Audio;
 using Microsoft.Xna.Framework.Audio;
 

@@ -1,6 +1,5 @@
 using System.Text;
 using Microsoft.Xna.Framework;
-using Scorched.Attributes;
 using Scorched.Shots.Common;
 using Scorched.World;
 

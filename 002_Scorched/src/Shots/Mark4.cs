@@ -7,6 +7,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shell that splits into four when it comes within scatterRange of a living enemy tank,
     /// measured horizontally. The pieces are flagged as scattered so they never split again.

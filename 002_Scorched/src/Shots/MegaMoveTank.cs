@@ -8,6 +8,7 @@ using Shot = Scorched.Shots.Common.Shot;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Item rather than a projectile: on its first update it lets the shooter's player choose a
     /// destination up to 160 units away, and then it is removed.

@@ -8,6 +8,7 @@ using Scorched.Actors;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Large blast with a fixed radius of 20, held for 1200 ms after a 100 ms growth, with no
     /// shrink phase.

@@ -12,6 +12,7 @@ using Scorched.Audio;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that, on explosion, grows a wall sideways then upward, shows it solidifying, then
     /// raises terrain along it and sinks the visual away; it does no damage.

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Scorched.Shots.Common;
 using Microsoft.Xna.Framework;
-using Scorched.Network.Messages;
 
 namespace Scorched.Shots
 {

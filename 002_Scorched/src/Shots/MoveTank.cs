@@ -1,11 +1,11 @@
 using System;
 using System.Text;
 using Microsoft.Xna.Framework;
-using Scorched.Attributes;
 using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
 	/// <summary>
 	/// Does no damage. When the shooter is the local player, it opens selection of a destination
 	/// within moveDistance.

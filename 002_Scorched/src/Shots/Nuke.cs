@@ -3,11 +3,11 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Scorched.Attributes;
 using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
 	/// <summary>
 	/// A large blast whose radius is fixed at 10 and never shrinks.
 	/// </summary>

@@ -5,13 +5,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Scorched.Cam;
-using Scorched.Graphics;
 using Scorched.World;
 using Scorched.Audio;
 using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     public class PileDriver : Shot
     {
         private float explosionDepth = 51.0f;

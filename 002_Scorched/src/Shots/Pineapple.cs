@@ -11,6 +11,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shell that bursts into eight weaker fragments when it comes within detonateRange of a live
     /// enemy tank.

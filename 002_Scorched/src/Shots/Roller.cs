@@ -13,6 +13,7 @@ using Scorched.Audio;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that flies like a normal shell, then on first ground contact rolls along the terrain
     /// and explodes near a tank or mine, once its distance budget is spent, or when it climbs too

@@ -9,6 +9,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// The shooter's own tank blows up with a large fixed-radius blast.
     /// </summary>

@@ -9,6 +9,7 @@ using Scorched.Actors;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that does no damage and leaves terrain untouched; for each tank it hits it spawns a
     /// separate "Shield Disarm Hit" shot at that tank.

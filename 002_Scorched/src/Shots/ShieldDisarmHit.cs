@@ -9,6 +9,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// An instant explosion, built with this constructor to go off at once at its position.
     /// </summary>

@@ -11,6 +11,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A shell that bounces off the ground twice, exploding at each touch and at the final landing.
     /// </summary>

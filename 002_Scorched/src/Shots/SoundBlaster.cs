@@ -14,6 +14,7 @@ using Scorched.Conf;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Sound-wave shot whose explosion always deals its full damage and leaves the terrain
     /// untouched, since DirtRemovalFactor is zero.

@@ -8,6 +8,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shell that explodes on impact and then respawns from the ground surface as a bouncing copy,
     /// up to four bounces.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Scorched.Shots.Common;
 using Microsoft.Xna.Framework;
 using Scorched.Actors;
-using Scorched.Network.Messages;
 using Scorched.World;
 
 namespace Scorched.Shots

@@ -10,6 +10,7 @@ using Scorched.World;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Moves the shooter's own tank: no damage, no blast radius, no dirt removal.
     /// </summary>

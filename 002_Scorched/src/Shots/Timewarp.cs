@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Scorched.Shots.Common;
 using Microsoft.Xna.Framework;
-using Scorched.Network.Messages;
 using Scorched.Audio;
 
 namespace Scorched.Shots

@@ -9,6 +9,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// A harmless shell that leaves a trace line marker where it lands instead of an explosion.
     /// </summary>

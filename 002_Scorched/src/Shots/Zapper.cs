@@ -10,6 +10,7 @@ using Shot = Scorched.Shots.Common.Shot;
 
 namespace Scorched.Shots
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Shot that, when it comes within ZapRange of a living enemy tank, draws a beam to it for
     /// zapTime and then impacts at the tank's position.

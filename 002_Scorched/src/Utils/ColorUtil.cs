@@ -4,7 +4,7 @@ namespace Scorched.Utils
 {
 	public static class ColorUtil
 	{
-		public static Color Tint(Color color, float lightness)
+		public static Color Tint(this Color color, float lightness)
 		{
 			float red = color.R*lightness;
 			float green = color.G*lightness;

@@ -8,6 +8,7 @@ using Scorched.Cam;
 
 namespace Scorched.World
 {
+    using static global::Scorched.Scorched;
 	/// <summary>
 	/// Draws a vertical slice of the ground along the line last passed to CalculateHeights, as one
 	/// triangle strip of alternating surface and below-ground vertices.

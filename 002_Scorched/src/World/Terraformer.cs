@@ -1,6 +1,5 @@
 #region usings
 using System;
-using Scorched.Controllers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Threading;
@@ -8,6 +7,7 @@ using System.Threading;
 
 namespace Scorched.World
 {
+    using static global::Scorched.Scorched;
     public static class Terraformer
     {
         public static bool ShouldUpdateShadowMap = false;

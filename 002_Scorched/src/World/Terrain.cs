@@ -12,6 +12,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.World
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Static owner of the terrain heightmap, its shader and GPU vertex buffers. Setup must be
     /// called before any other member.

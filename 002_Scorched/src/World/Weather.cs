@@ -7,6 +7,7 @@ using Scorched.Shots.Common;
 
 namespace Scorched.World
 {
+    using static global::Scorched.Scorched;
     public static class Weather
     {
         public enum TimesOfDay

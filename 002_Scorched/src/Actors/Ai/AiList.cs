@@ -9,6 +9,7 @@ using Scorched.Conf;
 
 namespace Scorched.Actors.Ai
 {
+    using static global::Scorched.Scorched;
     public static class AiList
     {
         #region Fields and Datamembers

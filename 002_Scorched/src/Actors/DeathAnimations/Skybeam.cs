@@ -5,6 +5,7 @@ using Scorched.Cam;
 
 namespace Scorched.Actors.DeathAnimations
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Death animation where a beam widens over the tank and then carries it upward until it
     /// reaches the top height.

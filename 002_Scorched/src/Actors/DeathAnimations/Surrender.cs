@@ -8,6 +8,7 @@ using Scorched.Audio;
 
 namespace Scorched.Actors.DeathAnimations
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Death animation that plants a pole on the tank and waves a white flag, flipping the cloth to
     /// the other side of the pole twice per wave cycle.

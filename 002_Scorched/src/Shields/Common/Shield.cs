@@ -8,6 +8,7 @@ using Scorched.Cam;
 
 namespace Scorched.Shields.Common
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Base for all shields. Subclasses set the absorb factor and may act on shots through
     /// AffectShots.

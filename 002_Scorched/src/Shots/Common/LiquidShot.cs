@@ -16,6 +16,7 @@ using Scorched.Cam;
 
 namespace Scorched.Shots.Common
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Liquid shell that, after impact, floods outward from the impact cell over downhill
     /// neighbours, then fills the lowest wetted cells upward, spending AmountLeft on both until it

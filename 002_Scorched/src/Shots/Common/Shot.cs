@@ -1470,7 +1470,7 @@ namespace Scorched.Shots.Common
         {
             foreach (Tank tank in TankList.Tanks)
             {
-                if (tank.State == Tank.States.Idle || tank.State == Tank.States.Sliding)
+                if (tank.State == Tank.States.Normal || tank.State == Tank.States.Sliding)
                 {
                     // Tank Z is negated to compare with the shot, but mine Z is used as it is.
                     float xzDistance = Vector2.Distance(new Vector2(Position.X, Position.Z), new Vector2(tank.Position.X, -1 * tank.Position.Z));

@@ -12,6 +12,7 @@ using Scorched.Cam;
 
 namespace Scorched.Shots.Common
 {
+    using static global::Scorched.Scorched;
     /// <summary>
     /// Keeps shots in flight and shots waiting on a delay, and passes the turn once all of them
     /// have finished.
