@@ -25,8 +25,7 @@ namespace Scorched.Conf
             // Values read before the error are kept, and the rest keep their defaults.
             try
             {
-                string exePath = Process.GetCurrentProcess().MainModule.FileName;
-                string configPath = Path.GetDirectoryName(exePath) + "\\config.txt";
+                string configPath = Path.Combine(AppContext.BaseDirectory, "config.txt");
                 using (FileStream fileStream = new FileStream(configPath, FileMode.Open))
                 using (StreamReader reader = new StreamReader(fileStream))
                 {
@@ -90,6 +89,9 @@ namespace Scorched.Conf
                             case "ShowHelpAtStartup":
                                 ShowHelpAtStartup = bool.Parse(value);
                                 break;
+                            case "ServerAddress":
+                                ServerAddress = value;
+                                break;
                         }
                     }
                 }
@@ -102,8 +104,7 @@ namespace Scorched.Conf
         // Saves the user configuration to config.txt next to the executable
         public static void Save()
         {
-            string exePath = Process.GetCurrentProcess().MainModule.FileName;
-            string configPath = Path.GetDirectoryName(exePath) + "\\config.txt";
+            string configPath = Path.Combine(AppContext.BaseDirectory, "config.txt");
             // FileMode.Create truncates any existing file. Unlike Load, an exception here is not
             // caught, and the streams are only closed if every write succeeds.
             FileStream fileStream = new FileStream(configPath, FileMode.Create);
@@ -124,6 +125,7 @@ namespace Scorched.Conf
             writer.WriteLine("StartingMoney=" + StartingMoney);
             writer.WriteLine("TotalRounds=" + TotalRounds);
             writer.WriteLine("ShowHelpAtStartup=" + ShowHelpAtStartup);
+            writer.WriteLine("ServerAddress=" + ServerAddress);
             writer.Close();
             fileStream.Close();
         }

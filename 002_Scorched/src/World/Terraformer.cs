@@ -15,7 +15,7 @@ namespace Scorched.World
         private static Thread terraformThread;
         public static void Terraform()
         {
-            // A build still running is stopped first, so two threads never write the terrain at
+            // A build still running is waited for first, so two threads never write the terrain at
             // once.
             AbortThread();
             terraformThread = new Thread(TerraformThreadMethod);
@@ -26,7 +26,7 @@ namespace Scorched.World
             if (terraformThread != null &&
                 terraformThread.IsAlive)
             {
-                terraformThread.Abort();
+                terraformThread.Join();
             }
         }
         public static void TerraformThreadMethod()
@@ -61,7 +61,6 @@ namespace Scorched.World
             // This flag is the only signal that the terrain is finished; it is set after all
             // heights and normals are written.
             ShouldUpdateShadowMap = true;
-            terraformThread.Abort();
         }
         
         /*
