@@ -407,7 +407,7 @@ namespace Scorched.MainMenu
                     if (lookingForGameTimeoutLeft <= TimeSpan.Zero)
                     {
                         SetServerStatus("Couldn't connect to server! Running offline mode...");
-                        IsLookingForGame = false;
+                        Scorched.MainMenuState.IsLookingForGame = false;
 
                         // Go offline mode
                         Scorched.GameInfo.IsOfflineMode = true;

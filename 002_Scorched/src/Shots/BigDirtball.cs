@@ -17,14 +17,14 @@ namespace Scorched.Shots
         public BigDirtball(int shooter, Vector3 position, Vector3 speed)
             : base(shooter, position, speed)
         {
-            ExplosionEffect = ContentManager.Load<Effect>("Shaders\\Explosions\\Dirt");
+            ExplosionEffect = ContentManager.Load<Effect>("Shaders\\Explosions\\dirt");
             ExplosionEffect.Parameters["color"].SetValue(new Color(40, 13, 0).ToVector4());
             ExplosionSoundEffect = ContentManager.Load<SoundEffect>("SoundEffects\\dirtball");
         }
 
         public BigDirtball(string serialized) : base(serialized) 
         {
-            ExplosionEffect = ContentManager.Load<Effect>("Shaders\\Explosions\\Dirt");
+            ExplosionEffect = ContentManager.Load<Effect>("Shaders\\Explosions\\dirt");
             ExplosionEffect.Parameters["color"].SetValue(new Color(40, 13, 0).ToVector4());
             ExplosionSoundEffect = ContentManager.Load<SoundEffect>("SoundEffects\\dirtball");
         }

@@ -24,14 +24,14 @@ namespace Scorched.Shots
         public HomingMissile(int shooter, Vector3 position, Vector3 speed)
             : base(shooter, position, speed)
         {
-            homingSoundEffect = ContentManager.Load<SoundEffect>(@"SoundEffects\Bounce");
+            homingSoundEffect = ContentManager.Load<SoundEffect>(@"SoundEffects\bounce");
 
             isHoming = false;
         }
 
         public HomingMissile(string serialized) : base(serialized)
         {
-            homingSoundEffect = ContentManager.Load<SoundEffect>(@"SoundEffects\Bounce");
+            homingSoundEffect = ContentManager.Load<SoundEffect>(@"SoundEffects\bounce");
 
             // The base string is parsed again here. Only the IsHoming key is read, and other keys
             // pass through.

@@ -57,7 +57,7 @@ namespace Scorched.Shots
             laserEffect.TextureEnabled = false;
             laserEffect.VertexColorEnabled = true;
             laserEffect.LightingEnabled = false;
-            LaserSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\laser");
+            LaserSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\Laser");
             ExplosionSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\laser-explosion");
         }
 
@@ -75,7 +75,7 @@ namespace Scorched.Shots
             laserEffect.TextureEnabled = false;
             laserEffect.VertexColorEnabled = true;
             laserEffect.LightingEnabled = false;
-            LaserSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\laser");
+            LaserSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\Laser");
             ExplosionSoundEffect = Scorched.ContentManager.Load<SoundEffect>(@"SoundEffects\laser-explosion");
 
             // Keys not listed here are skipped, so the base properties in the same string do not
