@@ -31,14 +31,31 @@ namespace Scorched.Tests
         }
 
         /// <summary>
-        /// Start, main menu, Find Game with no server (offline after 5 s), lobby as host.
+        /// Waits for the main menu after the intro, or goes back to it as the end of a game does,
+        /// until its buttons are in place.
+        /// </summary>
+        internal static void BackToTheMenu()
+        {
+            GameHost.Until(() => Game.MainMenuState != null && !InState(Game.IntroState), 60);
+            GameHost.Run(() =>
+            {
+                if (!InState(Game.MainMenuState))
+                {
+                    Game.MainMenuState.Setup();
+                    Game.GameInfo.CurrentState = Game.MainMenuState;
+                }
+            });
+            object menu = GameHost.Get(() => Field<object>(Game.MainMenuState, "mainMenu"));
+            GameHost.Until(() => Field<object>(menu, "currentPass").ToString() == "Main");
+        }
+
+        /// <summary>
+        /// Main menu, Find Game with no server (offline after 5 s), lobby as host.
         /// </summary>
         internal static void OpenOfflineLobby()
         {
-            GameHost.Until(() => Game.MainMenuState != null && InState(Game.MainMenuState), 60);
-            object menu = GameHost.Get(() => Field<object>(Game.MainMenuState, "mainMenu"));
-            GameHost.Until(() => Field<object>(menu, "currentPass").ToString() == "Main");
-            ClickOn(menu, "rectFindGame");
+            BackToTheMenu();
+            ClickOn(GameHost.Get(() => Field<object>(Game.MainMenuState, "mainMenu")), "rectFindGame");
             GameHost.Until(() => InState(Game.LobbyState));
         }
 

@@ -17,7 +17,7 @@ namespace Scorched.Tests
         /// <summary>
         /// A server and a client of the Lidgren stand-in joined over a real TCP connection.
         /// </summary>
-        internal static (NetServer server, NetClient client) Connect()
+        internal static (NetServer server, int port) Listen()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -25,6 +25,12 @@ namespace Scorched.Tests
             probe.Stop();
             var server = new NetServer(new NetPeerConfiguration("Scorched") { Port = port });
             server.Start();
+            return (server, port);
+        }
+
+        internal static (NetServer server, NetClient client) Connect()
+        {
+            var (server, port) = Listen();
             var client = new NetClient(new NetPeerConfiguration("Scorched"));
             client.Start();
             client.Connect("127.0.0.1", port);

@@ -6,7 +6,8 @@ namespace ContentBuilder
 {
     /// <summary>
     /// Writes the placeholder textures listed in textures.txt: one line per texture,
-    /// "name width height r g b a", each a plain image in one colour. Lines starting with # are
+    /// "name width height r g b a", each a plain image in one colour, or "name width height hues"
+    /// for a palette (hue across, darker downwards) to pick colours from. Lines starting with # are
     /// comments.
     /// </summary>
     static class Textures
@@ -19,18 +20,16 @@ namespace ContentBuilder
                 string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 if (f.Length == 0 || f[0].StartsWith("#"))
                     continue;
-                if (f.Length != 7)
+                bool hues = f.Length == 4 && f[3] == "hues";
+                if (f.Length != 7 && !hues)
                     throw new FormatException("textures.txt: expected name width height r g b a: " + line);
 
                 int width = int.Parse(f[1], CultureInfo.InvariantCulture);
                 int height = int.Parse(f[2], CultureInfo.InvariantCulture);
-                byte[] pixel = new byte[4];
-                for (int i = 0; i < 4; i++)
-                    pixel[i] = byte.Parse(f[3 + i], CultureInfo.InvariantCulture);
-
                 byte[] data = new byte[width * height * 4];
                 for (int i = 0; i < data.Length; i++)
-                    data[i] = pixel[i % 4];
+                    data[i] = hues ? Hue(i / 4 % width * 6.0 / width, 1 - i / 4 / width * 0.8 / height, i % 4)
+                        : byte.Parse(f[3 + i % 4], CultureInfo.InvariantCulture);
 
                 string path = Path.Combine(output, f[0].Replace('/', Path.DirectorySeparatorChar) + ".xnb");
                 Xnb.Write(path, "Microsoft.Xna.Framework.Content.Texture2DReader, MonoGame.Framework", w =>
@@ -45,6 +44,18 @@ namespace ContentBuilder
                 count++;
             }
             Console.WriteLine(count + " textures");
+        }
+
+        /// <summary>
+        /// Channel (0 red, 1 green, 2 blue, 3 alpha) of a fully saturated colour of hue h (0..6)
+        /// and brightness v (0..1).
+        /// </summary>
+        static byte Hue(double h, double v, int channel)
+        {
+            if (channel == 3)
+                return 255;
+            double distance = Math.Abs((h - channel * 2 + 9) % 6 - 3);
+            return (byte)(255 * v * Math.Clamp(2 - distance, 0, 1));
         }
     }
 }

@@ -170,9 +170,9 @@ namespace Scorched.Audio
         private static void ShowInfo()
         {
             string name = "";
-            // Display names are matched against content asset names; any asset not listed here is
-            // shown as "Unknown song".
-            switch (currentSong.Name)
+            // Display names are matched against content asset names (MonoGame names a song after
+            // its file alone); any asset not listed here is shown as "Unknown song".
+            switch ("Music\\" + currentSong.Name)
             {
                 case "Music\\a_forgotten_farewell":
                     name = "DRAX - A Forgotten Farewell";

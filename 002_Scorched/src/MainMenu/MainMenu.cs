@@ -268,7 +268,7 @@ namespace Scorched.MainMenu
             resolutions = new List<Vector2>();
 
             List<Vector2> possibleResolutions = new List<Vector2>();
-                possibleResolutions.Add(new Vector2(1024, 758));
+                possibleResolutions.Add(new Vector2(1024, 768));
             possibleResolutions.Add(new Vector2(1152, 864));
             possibleResolutions.Add(new Vector2(1280, 720));
             possibleResolutions.Add(new Vector2(1280, 960));
