@@ -120,6 +120,21 @@ namespace Scorched.Tests
         }
 
         /// <summary>
+        /// Presses the button at one point, moves to another while holding it, and releases it.
+        /// </summary>
+        public static void Drag(int x, int y, int toX, int toY)
+        {
+            Xdotool("mousemove --window " + WindowId + " " + x + " " + y);
+            Thread.Sleep(150);
+            Xdotool("mousedown 1");
+            Thread.Sleep(150);
+            Xdotool("mousemove_relative --sync -- " + (toX - x) + " " + (toY - y));
+            Thread.Sleep(150);
+            Xdotool("mouseup 1");
+            Thread.Sleep(150);
+        }
+
+        /// <summary>
         /// Presses and releases each key (X key names such as a, space, BackSpace, Return); they go
         /// to the window under the pointer.
         /// </summary>

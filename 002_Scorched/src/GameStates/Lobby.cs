@@ -939,6 +939,7 @@ namespace Scorched.GameStates
 					if (okToStart)
 					{
 						AudioPlayer.PlaySound(clickSoundEffect);
+						currentButtonDown = Buttons.None;
 						StartGame();
 						return Scorched.StartRoundState;
 					}
