@@ -11,8 +11,13 @@ namespace Scorched.Tests
     [Collection("Game")]
     public class GameFlowTests
     {
+        /// <summary>
+        /// A private field of an object, or a static one of a class given as its Type.
+        /// </summary>
         internal static T Field<T>(object owner, string name)
         {
+            if (owner is System.Type type)
+                return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 

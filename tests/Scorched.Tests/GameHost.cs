@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Scorched.Tests
@@ -107,16 +108,13 @@ namespace Scorched.Tests
 
         /// <summary>
         /// Clicks at a point of the window as a player does: the pointer moves there, the button
-        /// goes down, then up.
+        /// goes down, then up, each seen by the game in a frame of its own.
         /// </summary>
         public static void Click(int x, int y)
         {
             Xdotool("mousemove --window " + WindowId + " " + x + " " + y);
-            Thread.Sleep(150);
-            Xdotool("mousedown 1");
-            Thread.Sleep(150);
-            Xdotool("mouseup 1");
-            Thread.Sleep(150);
+            Frames(2);
+            Press(() => { });
         }
 
         /// <summary>
@@ -125,13 +123,18 @@ namespace Scorched.Tests
         public static void Drag(int x, int y, int toX, int toY)
         {
             Xdotool("mousemove --window " + WindowId + " " + x + " " + y);
-            Thread.Sleep(150);
+            Frames(2);
+            Press(() => Xdotool("mousemove_relative --sync -- " + (toX - x) + " " + (toY - y)));
+        }
+
+        static void Press(Action whileDown)
+        {
             Xdotool("mousedown 1");
-            Thread.Sleep(150);
-            Xdotool("mousemove_relative --sync -- " + (toX - x) + " " + (toY - y));
-            Thread.Sleep(150);
+            Until(() => global::Scorched.Scorched.MouseState.LeftButton == ButtonState.Pressed);
+            whileDown();
+            Frames(2);
             Xdotool("mouseup 1");
-            Thread.Sleep(150);
+            Until(() => global::Scorched.Scorched.MouseState.LeftButton == ButtonState.Released);
         }
 
         /// <summary>
@@ -143,9 +146,9 @@ namespace Scorched.Tests
             foreach (string key in keys)
             {
                 Xdotool("keydown " + key);
-                Thread.Sleep(100);
+                Frames(2);
                 Xdotool("keyup " + key);
-                Thread.Sleep(100);
+                Frames(2);
             }
         }
 

@@ -104,6 +104,46 @@ namespace Scorched.Tests
         }
 
         [Fact]
+        public void PlayerAimsPicksWeaponAndShieldFiresAndTheComputerPlayersFireToo()
+        {
+            StartRound();
+            Type hud = typeof(global::Scorched.Hud.Hud);
+            Tank tank = GameHost.Get(() => Game.Player.Tank);
+            GameHost.Run(() => global::Scorched.Hud.Hud.IsShowingHelp = false);
+            GameHost.Until(() => tank.CanFire);
+            var aim = GameHost.Get(() => (tank.Angle, tank.Power, tank.Rotate));
+            ClickOn(hud, "rectButtonAngleArrowRight");
+            ClickOn(hud, "rectButtonPowerArrowLeft");
+            ClickOn(hud, "rectButtonRotateArrowRight");
+            GameHost.Run(() => Assert.True(tank.Angle > aim.Angle && tank.Power < aim.Power && tank.Rotate != aim.Rotate));
+
+            // The first row shows the shields, whose first is raised with the fire button; the
+            // first row then goes back to the weapons: Single Shot, Big Shot.
+            Rectangle[] rows = GameHost.Get(() => Field<Rectangle[]>(hud, "rectInventory"));
+            GameHost.Click(rows[0].Center.X, rows[0].Center.Y);
+            GameHost.Run(() => tank.Inventory.ActiveShield = null);
+            ClickOn(hud, "rectButtonFire");
+            GameHost.Run(() => Assert.Equal(tank.Inventory.SelectedShield, tank.Inventory.ActiveShield?.ToString()));
+            GameHost.Click(rows[0].Center.X, rows[0].Center.Y);
+            GameHost.Click(rows[2].Center.X, rows[2].Center.Y);
+            int bigShots = GameHost.Get(() => tank.Inventory.GetItemCount("Big Shot"));
+            GameHost.Run(() => Assert.Equal("Big Shot", tank.Inventory.SelectedShot));
+            ClickOn(hud, "rectButtonFire");
+            var shooters = new System.Collections.Generic.HashSet<int>();
+            GameHost.Until(() =>
+            {
+                shooters.UnionWith(ShotHandler.Shots.Select(shot => shot.Shooter));
+                return shooters.Count == 4;
+            }, 90);
+            GameHost.Run(() => Assert.Equal(bigShots - 1, tank.Inventory.GetItemCount("Big Shot")));
+
+            ClickOn(hud, "rectChatInput");
+            GameHost.Keys("g", "g", "Return");
+            GameHost.Run(() => Assert.Contains(Field<IEnumerable>(hud, "transmissions").Cast<object>(),
+                item => item.GetType().GetProperty("Text").GetValue(item).ToString().EndsWith(": gg")));
+        }
+
+        [Fact]
         public void TerraformerRaisesEachHillFromTheBaseAndNoWhereElse()
         {
             OpenOfflineLobby();
