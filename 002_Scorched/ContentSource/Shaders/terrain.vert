@@ -10,7 +10,9 @@ varying vec4 vSunPos;
 
 void main()
 {
-    vec4 worldPos = vec4(inPosition, 1.0) * world;
+    // Drawn in height-map units, as the tanks, shots, cross section and camera are; the world
+    // matrix (the height map scaled to WorldSize) only reaches the sun's matrix for the shadows.
+    vec4 worldPos = vec4(inPosition, 1.0);
     vWorldPos = worldPos.xyz;
     vNormal = (vec4(inNormal, 0.0) * worldInverseTranspose).xyz;
     vColor = inColor;
