@@ -772,10 +772,17 @@ namespace Scorched.Actors
             FallStartY = position.Y;
 
             // A parachute is used automatically when one is owned, and it is used up even for a
-            // short drop.
+            // short drop. Parachutes bought in the shop are kept with the shots.
             if (Inventory.Parachutes > 0)
             {
                 Inventory.Parachutes--;
+                Parachuting = true;
+            }
+            else if (Inventory.GetItemCount("Parachute") > 0)
+            {
+                string selectedShot = Inventory.SelectedShot;
+                Inventory.RemoveShot("Parachute");
+                Inventory.SelectedShot = selectedShot;
                 Parachuting = true;
             }
         }

@@ -72,7 +72,7 @@ namespace Scorched.Shots
         public override string Serialize()
         {
             var sb = new StringBuilder();
-          
+            sb.Append(SerializeBaseProperties());
             return sb.ToString();
         }
 

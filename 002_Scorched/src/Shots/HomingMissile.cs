@@ -72,7 +72,7 @@ namespace Scorched.Shots
 
         public override string ToString()
         {
-            return "Homing Missle";
+            return "Homing Missile";
         }
 
         /// <summary>

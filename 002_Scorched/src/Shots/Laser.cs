@@ -325,6 +325,10 @@ namespace Scorched.Shots
 
         protected void UpdateLaser()
         {
+            // A laser rebuilt from text, or set off in the air by a Detonator shield, has no
+            // vertices yet.
+            if (laserX == null || laserZ == null)
+                CreateLaser();
             float newHeight = Position.Y + laserHeight;
             // Beam grows linearly to full height over 170 ms; at 85 ms the top sits 100 units
             // above the base.

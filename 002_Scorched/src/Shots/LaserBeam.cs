@@ -144,7 +144,9 @@ namespace Scorched.Shots
             sb.Append(string.Format("{0}:{1};", "TopPositionX", this.topPosition.X));
             sb.Append(string.Format("{0}:{1};", "TopPositionY", this.topPosition.Y));
             sb.Append(string.Format("{0}:{1};", "TopPositionZ", this.topPosition.Z));
-            sb.Append(string.Format("{0}:{1};", "TanksHitAllTime", tanksHitAllTime.ToString()));
+            // An entry needs a value, so the list is left out while no tank has been hit.
+            if (tanksHitAllTime.Length > 0)
+                sb.Append(string.Format("{0}:{1};", "TanksHitAllTime", tanksHitAllTime.ToString()));
             return sb.ToString();
         }
 

@@ -235,6 +235,9 @@ namespace Scorched.Shots
             // round.
             double deltaK = Math.Atan2(normal.X, normal.Z) - Math.Atan2(speed.X, speed.Z);
             double deltaP = Math.Atan2(normal.X, normal.Z) - Math.Atan2(speedInv.X, speedInv.Z);
+            // Both gaps are taken the short way round the circle, within -pi..pi.
+            deltaK = Math.IEEERemainder(deltaK, 2 * Math.PI);
+            deltaP = Math.IEEERemainder(deltaP, 2 * Math.PI);
 
             // Model yaw is taken before any reversal, since Atan folds opposite headings to one
             // angle; the spin sign flip keeps the rolling look matching.

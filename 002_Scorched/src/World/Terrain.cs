@@ -321,8 +321,8 @@ namespace Scorched.World
                 int x1 = (int)x;
                 int x2 = x1 + 1;
 
-                Vector3 p1 = new Vector3(z1, HeightMap.GetHeight(z1, x1), x1);
-                Vector3 p3 = new Vector3(z2, HeightMap.GetHeight(z2, x2), x2);
+                Vector3 p1 = new Vector3(x1, HeightMap.GetHeight(z1, x1), -z1);
+                Vector3 p3 = new Vector3(x2, HeightMap.GetHeight(z2, x2), -z2);
 
                 Vector3 p2;
                 // Distances to the two opposite corners pick which triangle of the cell supplies
@@ -330,12 +330,13 @@ namespace Scorched.World
                 double a = Math.Sqrt((x - x1) * (x - x1) + (z1 - z) * (z1 - z)); // Kante A
                 double b = Math.Sqrt((x2 - x) * (x2 - x) + (z - z2) * (z - z2)); // Kante C
 
-                if (a <= b) p2 = new Vector3(z2, HeightMap.GetHeight(z2, x1), x1);
-                else p2 = new Vector3(z1, HeightMap.GetHeight(z1, x2), x2);
+                if (a <= b) p2 = new Vector3(x1, HeightMap.GetHeight(z2, x1), -z2);
+                else p2 = new Vector3(x2, HeightMap.GetHeight(z1, x2), -z1);
 
                 Vector3 normal = Vector3.Cross(p3 - p1, p2 - p1);
-                // The normal's Y is forced to be positive, so it always points upward.
-                if (normal.Y < 0) normal.Y = normal.Y * -1;
+                // The normal is turned round when it points down, so it always points upward, in
+                // world axes like the normals kept in the height map.
+                if (normal.Y < 0) normal = -normal;
                 return normal;
             }
         }

@@ -154,7 +154,7 @@ namespace Scorched.Actors.DeathAnimations
                 if (smokeTimeLife < TimeSpan.Zero)
                 {
                     // add the timespan of the shake that was removed until now (beacuse we're setting it to zero, even though the smoketime-left is most likely < 0
-                    shakeTimeLife = shakeTimeLife.Subtract(shakeTimeLife.Negate()); 
+                    shakeTimeLife = shakeTimeLife.Subtract(smokeTimeLife.Negate()); 
                 }
             }
             else

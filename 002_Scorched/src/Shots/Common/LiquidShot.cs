@@ -340,6 +340,7 @@ namespace Scorched.Shots.Common
                 if (lowestPoints.Count == 0 || pointHeight == lowestPointHeight)
                 {
                     lowestPoints.Add(pts[i]);
+                    lowestPointHeight = pointHeight;
                 }
                 else if (pointHeight < lowestPointHeight)
                 {
@@ -374,6 +375,7 @@ namespace Scorched.Shots.Common
                     // reseeded first; with at least one cell in AffectedGround the list is never
                     // empty.
                     Impact();
+                    return false;
                 }
                 RaiseLiquid(lowestPoints);
 

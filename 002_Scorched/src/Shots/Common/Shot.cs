@@ -793,6 +793,10 @@ namespace Scorched.Shots.Common
             {
                 shot = new DeathExplosion(serialized);
             }
+            else if (shotName == "Displacer Effect Shot")
+            {
+                shot = new DisplacerEffectShot(serialized);
+            }
             else
             {
                 throw new Exception(string.Format("Cannot create shot {0}", shotName));

@@ -121,10 +121,8 @@ namespace Scorched.Shots.Common
             {
                 if (this.points[i].Color != Configuration.TracerUndergroundColor)
                 {
-                    // This fade uses Configuration.TraceLifeTime, not the lifetime given to the
-                    // constructor, so the two bands fade alike only when those values match.
-                    result[i * 2].Color.A = (byte)(255f * points[i].LifeTime.Ticks / Configuration.TraceLifeTime.Ticks);
-                    result[i * 2 + 1].Color.A = (byte)(255f * points[i].LifeTime.Ticks / Configuration.TraceLifeTime.Ticks);
+                    result[i * 2].Color.A = (byte)(255f * points[i].LifeTime.Ticks / this.tracePointLifeTime.Ticks);
+                    result[i * 2 + 1].Color.A = (byte)(255f * points[i].LifeTime.Ticks / this.tracePointLifeTime.Ticks);
                 }
             }
             return result;
