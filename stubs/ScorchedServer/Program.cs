@@ -3,7 +3,8 @@
 // AvailableGame (the game port, IsHost for the first player of a game, the slot) or, for another
 // client version, IncorrectGameVersion. On a game port, the PlayerJoined hail and every later
 // message go to the other clients of that game (only to SendToSlot when it is 0 or more), and a
-// client that drops is announced to the others with PlayerDisconnected.
+// client that drops is announced to the others with PlayerDisconnected (once: a client that sent
+// its own PlayerDisconnected has left the game).
 // Usage: dotnet run --project stubs/ScorchedServer [find-game port]
 using System;
 using System.Collections.Generic;
@@ -143,20 +144,30 @@ namespace ScorchedServer
                     }
                     else if (game.Slots.TryGetValue(sender, out short slot))
                     {
-                        game.Slots.Remove(sender);
-                        Console.WriteLine("Slot " + slot + " left the game on port " + game.Port);
                         Relay(game, sender, new PlayerDisconnected { Slot = slot });
-                        if (game.IsEmpty)
-                        {
-                            game.Server.Shutdown("bye");
-                            games.Remove(game);
-                        }
+                        Leave(game, sender);
                     }
                 }
                 else if (game.Slots.ContainsKey(sender))
                 {
-                    Relay(game, sender, MessageBase.Load(incoming));
+                    MessageBase message = MessageBase.Load(incoming);
+                    Relay(game, sender, message);
+                    // A client that announces its own leaving is out of the game: its slot is free
+                    // and its dropping later is not announced a second time.
+                    if (message is PlayerDisconnected)
+                        Leave(game, sender);
                 }
+            }
+        }
+
+        static void Leave(Game game, NetConnection connection)
+        {
+            Console.WriteLine("Slot " + game.Slots[connection] + " left the game on port " + game.Port);
+            game.Slots.Remove(connection);
+            if (game.IsEmpty)
+            {
+                game.Server.Shutdown("bye");
+                games.Remove(game);
             }
         }
 

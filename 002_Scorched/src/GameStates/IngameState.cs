@@ -102,7 +102,7 @@ namespace Scorched.GameStates {
                     if( fadeLightness < minimumFadeLightness ) fadeLightness = minimumFadeLightness;
 
                     if (introFadeTimeLeft <= TimeSpan.Zero) {
-                        if (!Configuration.SimultaneousTurns && Scorched.Player.Tank.CanFire) {
+                        if (!Scorched.GameInfo.SimultaneousTurns && Scorched.Player.Tank.CanFire) {
                             Hud.Hud.ShowInfoText( Configuration.ShowYourTurnText, Configuration.ShowInfoTextTotalTime );
                             // Doubled so the first turn of the round gets twice the usual autofire
                             // delay.

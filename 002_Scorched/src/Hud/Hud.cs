@@ -392,7 +392,7 @@ namespace Scorched.Hud
 
 			// The flash cycle for the current player's name only advances in alternating turns.
 			// Simultaneous turns have no single current tank to highlight.
-			if (!Configuration.SimultaneousTurns)
+			if (!Scorched.GameInfo.SimultaneousTurns)
 			{
 				currentTankFlashCycleLeft = currentTankFlashCycleLeft.Subtract(gameTime.ElapsedGameTime);
 
@@ -2318,7 +2318,7 @@ namespace Scorched.Hud
 
 				float scale = 0.7f;
 
-				if (Scorched.GameInfo.CurrentState == Scorched.IngameState && !Configuration.SimultaneousTurns && TankList.Tanks[i].IsMyTurn)
+				if (Scorched.GameInfo.CurrentState == Scorched.IngameState && !Scorched.GameInfo.SimultaneousTurns && TankList.Tanks[i].IsMyTurn)
 				{
 					float tempTextFlashingProgress = (float)currentTankFlashCycleLeft.Ticks / (float)Configuration.CurrentTankFlashCycleTotal.Ticks;
 					// Turns the countdown fraction into a V shape: 1 at both ends of the cycle and

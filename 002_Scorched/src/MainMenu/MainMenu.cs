@@ -397,7 +397,7 @@ namespace Scorched.MainMenu
             {
                 // The timeout counts down only while a search is running. FindGame arms it and
                 // GameFound zeroes it.
-                if (lookingForGameTimeoutLeft > TimeSpan.Zero)
+                if (lookingForGameTimeoutLeft > TimeSpan.Zero && Scorched.MainMenuState.IsLookingForGame)
                 {
                     lookingForGameTimeoutLeft -= gameTime.ElapsedGameTime;
 

@@ -439,6 +439,8 @@ namespace Scorched.Network
 
         private static void HandleHeightMapRequested(HeightMapRequested message)
         {
+            //The terrain built from the terraformer settings must be done before the host's is laid over it
+            Terraformer.AbortThread();
             BinaryReader br = new BinaryReader(new MemoryStream(message.HeightMap));
             for (int x = 0; x < 500; x++)
             {
@@ -511,7 +513,9 @@ namespace Scorched.Network
             }
 
             Scorched.Player.Tank.Inventory.SelectedShot = Scorched.Player.Tank.Inventory.Shots[0].Name;
-            Scorched.Player.Tank.Inventory.SelectedShield = Scorched.Player.Tank.Inventory.Shields[0].Name;
+            if (Scorched.Player.Tank.Inventory.Shields.Count > 0)
+                Scorched.Player.Tank.Inventory.SelectedShield = Scorched.Player.Tank.Inventory.Shields[0].Name;
+            Scorched.Player.Tank.Money = message.Money;
 
             Hud.Hud.CalculateVisibleInventory();
 
@@ -560,7 +564,7 @@ namespace Scorched.Network
                 return;
             }
             string txt = message.Text;
-            var color = Actors.TankList.Tanks[message.From].TextColor;
+            var color = message.IsSystemMessage ? Configuration.SystemTransmissionColor : Actors.TankList.Tanks[message.From].TextColor;
             Scorched.LobbyState.AddTransmission(txt, color);
             Hud.Hud.AddTransmission(txt, color);
         }
@@ -760,7 +764,6 @@ namespace Scorched.Network
             };
             outMsg = message.ToNetOutgoingMessage(client);
 
-            Scorched.GameInfo.TerraformerSettings.SeedRandom(Scorched.GameInfo.TerraformerSettings.Seed);
             client.SendMessage(outMsg, NetDeliveryMethod.ReliableOrdered);
         }
 
@@ -920,10 +923,11 @@ namespace Scorched.Network
         {
             for (int i = 0; i < Actors.TankList.Tanks.Count; i++)
             {
-                if (i != sendToSlot)
+                if (i != sendToSlot && Actors.TankList.Tanks[i].Inventory.ActiveShield != null)
                 {
                     var msg = new ShieldActivated
                     {
+                        SendToSlot = sendToSlot,
                         From = (short)Actors.TankList.Tanks[i].Id,
                         Shield = Actors.TankList.Tanks[i].Inventory.ActiveShield.ToString(),
                         HitPoints = (short)Actors.TankList.Tanks[i].Inventory.ActiveShield.HitPoints

@@ -359,7 +359,7 @@ namespace Scorched.Actors.Ai
 					// No use in memorizing these because they are always focused on the user.
 				} else if(shot.ToString() == "Dirt Mover") {
 					return;
-				}else {
+				}else if (currentAimInfo != null) {
 				// This is our shot and it hit someone
 					float hitPositionDistance = Vector3.Distance (new Vector3 (Tank.Position.X, Tank.Position.Y, -1.0f * Tank.Position.Z), impactPosition);
 				
