@@ -105,8 +105,10 @@ namespace Scorched.World
             #endregion
 
             #region Thread
-            // Created but not started here; UpdateBuffers starts it the first time it is needed.
-            updateBufferThread = new Thread(UpdateBufferThreadMethod);
+            // Created but not started here; UpdateBuffers starts it the first time it is needed. A
+            // background thread, so a rebuild waiting on the closed game loop cannot keep the
+            // process alive after the game ends.
+            updateBufferThread = new Thread(UpdateBufferThreadMethod) { IsBackground = true };
             #endregion
         }
 
@@ -210,7 +212,7 @@ namespace Scorched.World
             else if (updateBufferThread.ThreadState == ThreadState.Stopped)
             {
                 // A finished thread cannot be started again, so a new one is made.
-                updateBufferThread = new Thread(UpdateBufferThreadMethod);
+                updateBufferThread = new Thread(UpdateBufferThreadMethod) { IsBackground = true };
                 updateBufferThread.Start();
             }
         }
