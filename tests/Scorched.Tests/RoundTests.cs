@@ -107,6 +107,8 @@ namespace Scorched.Tests
         public void PlayerAimsPicksWeaponAndShieldFiresAndTheComputerPlayersFireToo()
         {
             StartRound();
+            // The terrain is drawn from the buffers that its thread builds.
+            GameHost.Until(() => Terrain.vertexBuffer != null);
             Type hud = typeof(global::Scorched.Hud.Hud);
             Tank tank = GameHost.Get(() => Game.Player.Tank);
             GameHost.Run(() => global::Scorched.Hud.Hud.IsShowingHelp = false);

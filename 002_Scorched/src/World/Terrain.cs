@@ -208,8 +208,8 @@ namespace Scorched.World
             // Setting the flag before checking the thread state lets a thread that is still
             // running pick up this request on its next loop.
             BuffersDirty = true;
-            if (updateBufferThread.ThreadState == ThreadState.Unstarted) updateBufferThread.Start();
-            else if (updateBufferThread.ThreadState == ThreadState.Stopped)
+            if (updateBufferThread.ThreadState.HasFlag(ThreadState.Unstarted)) updateBufferThread.Start();
+            else if (updateBufferThread.ThreadState.HasFlag(ThreadState.Stopped))
             {
                 // A finished thread cannot be started again, so a new one is made.
                 updateBufferThread = new Thread(UpdateBufferThreadMethod) { IsBackground = true };
