@@ -93,8 +93,8 @@ namespace Scorched.Actors.Ai
 					
 					int target = GetTarget ();
 					
-					// -1 means no living enemy has a positive aggro total. Nothing is fired and
-					// the timer keeps running down.
+					// -1 means no enemy is alive. Nothing is fired and the timer keeps running
+					// down.
 					if (target != -1) {
 						thinkTimeLeft = TimeSpan.FromMilliseconds (random.Next (0, maxThinkTime));
 						AimInfo aimInfo = Aim (target);
@@ -414,8 +414,8 @@ namespace Scorched.Actors.Ai
 			}
 		}
 		/// <summary>
-		/// Refreshes terrain and aggro first, then picks the living enemy with the highest positive
-		/// total. Ties keep the first key the Hashtable enumerates.
+		/// Refreshes terrain and aggro first, then picks the living enemy with the highest total,
+		/// however low. Ties keep the first key the Hashtable enumerates.
 		/// </summary>
 		private int GetTarget()
 		{
@@ -423,7 +423,7 @@ namespace Scorched.Actors.Ai
 			UpdateAggro ();
 
 			int target = -1;
-			float highestValue = 0;
+			float highestValue = float.MinValue;
 			foreach (int id in aggroTable.Keys) {
 				AggroItem v = (AggroItem)aggroTable [id];
 				Tank tank = TankList.Tanks [id];
