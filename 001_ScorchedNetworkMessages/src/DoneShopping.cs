@@ -8,17 +8,14 @@ namespace ScorchedNetworkMessages {
     public class DoneShopping : MessageBase {
 
         public short Slot;
-        /// <summary>
-        /// Remaining money is sent as a 16-bit value, so it must lie between -32768 and 32767.
-        /// </summary>
-        public short MoneyLeft;
+        public int MoneyLeft;
         
         public DoneShopping() : base(MessageType.DoneShopping) {
         }
 
         public DoneShopping(NetIncomingMessage message) : base(message) {
             Slot = message.ReadInt16();
-            MoneyLeft = message.ReadInt16();
+            MoneyLeft = message.ReadInt32();
         }
 
         public override NetOutgoingMessage ToNetOutgoingMessage(NetPeer peer) {

@@ -11,7 +11,7 @@ namespace ScorchedNetworkMessages {
         /// </summary>
         public string Shields;
         public string Shots;
-        public short Money;
+        public int Money;
 
         public InventoryRequested() : base(MessageType.InventoryRequested) {
         }
@@ -22,7 +22,7 @@ namespace ScorchedNetworkMessages {
         /// </summary>
         public InventoryRequested(NetIncomingMessage message)
             : base(message) {
-            Money = message.ReadInt16();
+            Money = message.ReadInt32();
             Shields = message.ReadString();
             Shots = message.ReadString();
         }

@@ -448,7 +448,8 @@ namespace Scorched.Actors
                     normal.Normalize();
 
                     position.X += (float)(normal.X * Configuration.SlideSpeed * gameTime.ElapsedGameTime.TotalSeconds);
-                    position.Z += (float)(normal.Z * Configuration.SlideSpeed * gameTime.ElapsedGameTime.TotalSeconds);
+                    // The normal is in world axes, whose Z is the tank's Z negated.
+                    position.Z -= (float)(normal.Z * Configuration.SlideSpeed * gameTime.ElapsedGameTime.TotalSeconds);
 
                     // Give some tolerance on height
                     position.Y = Terrain.GetHeight(-1 * Position.Z, Position.X) + Configuration.TankHeightAboveGround;
@@ -489,9 +490,9 @@ namespace Scorched.Actors
             {
                 var dir = destination - Position;
                 dir.Y = 0;
-                // If the destination equals the current XZ position, normalizing a zero vector
-                // gives NaN components.
-                dir.Normalize();
+                // A destination at the current XZ position leaves a zero vector, which is not
+                // normalized; the tank then snaps onto the destination below.
+                if (dir != Vector3.Zero) dir.Normalize();
 
                 dir *= Configuration.MoveSpeed * (float) gameTime.ElapsedGameTime.TotalSeconds;
                 // When this frame's step would reach or pass the destination, the tank snaps onto
@@ -813,8 +814,8 @@ namespace Scorched.Actors
                 else
                 {
                     // Damage falls off linearly with distance and is then raised by half, e.g.
-                    // Damage 40, radius 20, distance 5 gives 40 * 15 / 20 * 1.5 = 45; a distance
-                    // beyond the radius gives negative damage.
+                    // Damage 40, radius 20, distance 5 gives 40 * 15 / 20 * 1.5 = 45. DoDamage
+                    // sets the radius to the maximum that TanksHit measures against.
                     damage = shot.Damage*(shot.ExplosionRadius - distance)/shot.ExplosionRadius;
                     damage *= 1.5f;
                 }

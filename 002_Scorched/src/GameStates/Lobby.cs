@@ -705,7 +705,7 @@ namespace Scorched.GameStates
 				{
 					countdownMessage = String.Format("Autostarts in {0}s...", Configuration.LobbyAutostart.TotalSeconds);
 				}
-				else if (countdownLeftBefore >= TimeSpan.FromSeconds(30) && countdownLeft < TimeSpan.FromSeconds(30))
+				else if (countdownLeftBefore >= TimeSpan.FromSeconds(20) && countdownLeft < TimeSpan.FromSeconds(20))
 				{
 					countdownMessage = "Autostarts in 20s...";
 				}

@@ -957,8 +957,7 @@ namespace Scorched.GameStates
                 Scorched.LastMouseState);
 
             // The IsReady check makes Done take effect once per round, even though HandleButtons
-            // keeps reporting Done clicks after doneShopping is set. Money is cast to short for
-            // the message, so values above 32767 wrap.
+            // keeps reporting Done clicks after doneShopping is set.
             if (done && !Scorched.GameInfo.TankInfos[Scorched.GameInfo.MySlot].IsReady)
             {
                 doneShopping = true;
@@ -966,7 +965,7 @@ namespace Scorched.GameStates
 
                 DoneShopping doneShoppingMessage = new DoneShopping();
                 doneShoppingMessage.Slot = Scorched.GameInfo.MySlot;
-                doneShoppingMessage.MoneyLeft = (short)Scorched.Player.Tank.Money;
+                doneShoppingMessage.MoneyLeft = Scorched.Player.Tank.Money;
 
                 NetworkHandler.SendMessage(doneShoppingMessage);
                 // Readying yourself also starts the autostart countdown locally. StartCountdown

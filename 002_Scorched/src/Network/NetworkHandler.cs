@@ -913,7 +913,7 @@ namespace Scorched.Network
                 SendToSlot = sendToSlot,
                 Shields = sb1.ToString(),
                 Shots = sb2.ToString(),
-                Money = (short)money,
+                Money = money,
             };
             outMsg = message.ToNetOutgoingMessage(client);
             client.SendMessage(outMsg, NetDeliveryMethod.ReliableOrdered);

@@ -160,10 +160,10 @@ namespace Scorched.Shots
                     Vector3 offsetPosition = new Vector3(Position.X,
                                                          Terrain.GetHeight(Position.Z, Position.X),
                                                          Position.Z);
-                    // Reverses the horizontal direction. Normalize on a zero vector (straight
-                    // vertical flight) yields NaN components.
+                    // Reverses the horizontal direction. After straight vertical flight there is
+                    // none, and the next bounce goes straight up again.
                     Vector2 temp = new Vector2(Speed.X * -1f, Speed.Z * -1f);
-                    temp.Normalize();
+                    if (temp != Vector2.Zero) temp.Normalize();
 
                     // Horizontal speed falls in [0.1, 0.4), vertical in [0.5, 2.5), drawn from the
                     // shooter's Random so every client gets the same bounce.

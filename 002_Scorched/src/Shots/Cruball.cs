@@ -203,8 +203,9 @@ namespace Scorched.Shots
         {
             IsRolling = true;
             // Vertical speed is dropped before normalizing so rolling speed is always exactly
-            // RollerSpeed along the ground. Straight-down speed would normalize a zero vector.
+            // RollerSpeed along the ground. Straight-down speed rolls along X.
             speed.Y = 0;
+            if (speed == Vector3.Zero) speed = Vector3.UnitX;
             speed.Normalize();
             speed *= Configuration.RollerSpeed;
             // Atan of X/Z loses the quadrant, so headings opposite each other give the same yaw.

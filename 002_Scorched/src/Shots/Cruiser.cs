@@ -176,8 +176,9 @@ namespace Scorched.Shots
         {
             IsRolling = true;
             // Drops the vertical part and scales the speed to RollerSpeed. A shell that lands
-            // straight down has zero horizontal speed here, so Normalize yields NaN.
+            // straight down has no horizontal speed here, so it rolls along X.
             speed.Y = 0;
+            if (speed == Vector3.Zero) speed = Vector3.UnitX;
             speed.Normalize();
             speed *= Configuration.RollerSpeed;
             // Yaw taken from the heading. Atan folds opposite headings together, so (1,0,1) and

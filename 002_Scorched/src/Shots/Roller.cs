@@ -222,8 +222,9 @@ namespace Scorched.Shots
             IsRolling = true;
 
             speed.Y = 0;
-            // A shot falling straight down has zero horizontal speed here, and normalizing a zero
-            // vector gives NaN components.
+            // A shot falling straight down has no horizontal speed here; it is given one along X,
+            // and the check below turns it downhill.
+            if (speed == Vector3.Zero) speed = Vector3.UnitX;
             speed.Normalize();
             speed *= Configuration.RollerSpeed;
 

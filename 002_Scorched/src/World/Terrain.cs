@@ -339,7 +339,7 @@ namespace Scorched.World
                 // The normal is turned round when it points down, so it always points upward, in
                 // world axes like the normals kept in the height map.
                 if (normal.Y < 0) normal = -normal;
-                return normal;
+                return Vector3.Normalize(normal);
             }
         }
 

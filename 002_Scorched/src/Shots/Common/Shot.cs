@@ -1174,6 +1174,9 @@ namespace Scorched.Shots.Common
             // cash award.
             MinesHit();
 
+            // Damage is dealt at the end of the growth, when the blast has its full radius; the
+            // radius is otherwise only set while the shot is drawn.
+            ExplosionRadius = ExplosionMaximumRadius;
             List<int> tanksHit = TanksHit();
 
             foreach (int i in tanksHit)

@@ -62,7 +62,7 @@ namespace Scorched.Shots.Common
         /// <summary>
         /// Clears every tank's turn flag and gives the turn to the next tank after lastShooter that
         /// is neither dying nor dead, wrapping round the list. If lastShooter is not found, the
-        /// search starts after index 0. If no tank is alive, the loop never ends.
+        /// search starts after index 0. If no tank is alive, nobody gets the turn.
         /// </summary>
         public static void NextShooter(int lastShooter)
         {
@@ -75,6 +75,7 @@ namespace Scorched.Shots.Common
                 }
                 TankList.Tanks[i].IsMyTurn = false;
             }
+            if (TankList.Tanks.All(t => t.State == Tank.States.Dying || t.State == Tank.States.Dead)) return;
             do
             {
                 lastShooterIndex++;
