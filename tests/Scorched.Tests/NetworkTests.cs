@@ -256,7 +256,7 @@ namespace Scorched.Tests
                     heightMap.Write(BitConverter.GetBytes((short)(x < 250 ? 3 : 0)), 0, 2);
                 }
             string shot = GameHost.Get(() => Shot.CreateShot(0, "Big Shot", new Vector3(200, 150, -200), new Vector3(0, 0.5f, 0))[0].Serialize());
-            host.Send(new InventoryRequested { SendToSlot = 1, Shields = "", Shots = "Big Shot;2;", Money = 1234 },
+            host.Send(new InventoryRequested { SendToSlot = 1, Shields = "", Shots = "Big Shot;2;", Money = 50000 },
                 new HeightMapRequested { SendToSlot = 1, HeightMap = heightMap.ToArray() },
                 new ActiveShots { SendToSlot = 1, SerializedShots = shot + "!" },
                 new MineRequested { SendToSlot = 1, X = 300, Y = 20, Z = -300, Rotate = 1 },
@@ -278,7 +278,7 @@ namespace Scorched.Tests
                 Assert.Contains(ShotHandler.Shots, s => s.Shooter == 0 && s.ToString() == "Big Shot");
                 Assert.Equal(new Vector3(300, 20, -300), TankList.Mines.Single().Position);
                 Assert.Equal(33, TankList.Tanks[0].Inventory.ActiveShield.HitPoints);
-                Assert.Equal((1234, 2), (Game.Player.Tank.Money, Game.Player.Tank.Inventory.GetItemCount("Big Shot")));
+                Assert.Equal((50000, 2), (Game.Player.Tank.Money, Game.Player.Tank.Inventory.GetItemCount("Big Shot")));
             });
             GameHost.Until(() => InState(Game.IngameState));
         }
@@ -364,6 +364,22 @@ namespace Scorched.Tests
                 Assert.True(InState(Game.MainMenuState) && !Game.GameInfo.IsOfflineMode);
                 Assert.StartsWith("Incorrect version", Field<string>(menu, "serverStatus"));
             });
+        }
+
+        [Fact]
+        public void StartingMoneyAboveThirtyTwoThousandReachesTheOtherPlayerWhole()
+        {
+            Peer peer = HostWithPeer();
+            Rectangle knob = GameHost.Get(() => Field<Rectangle>(Game.LobbyState, "rectSliderStartingMoney"));
+            GameHost.Drag(knob.Center.X, knob.Center.Y, knob.Center.X + 300, knob.Center.Y);
+            GameHost.Run(() => Assert.Equal(50000, Game.GameInfo.StartingMoney));
+            GameHost.Until(() => Field<bool>(Game.LobbyState, "okToStart"));
+            ClickOn(Game.LobbyState, "rectButtonStart");
+            GameHost.Until(() => InState(Game.ShopState));
+            ClickOn(Game.ShopState, "rectDone");
+            Assert.Equal(50000, peer.Expect<DoneShopping>(m => m.Slot == 0).MoneyLeft);
+            peer.Send(new DoneShopping { Slot = 1, MoneyLeft = 45000 });
+            GameHost.Until(() => TankList.Tanks[1].Money == 45000);
         }
     }
 }

@@ -190,5 +190,20 @@ namespace Scorched.Tests
             });
             GameHost.Until(() => InState(Game.EndOfRoundState), 60);
         }
+
+        [Fact]
+        public void ATurnBasedRoundEndsWhenOneShotLeavesNoTankAlive()
+        {
+            StartRound();
+            GameHost.Run(() =>
+            {
+                Game.GameInfo.SimultaneousTurns = false;
+                Shot shot = Shot.CreateShot(0, "Single Shot", TankList.Tanks[0].PositionNegZ + new Vector3(0, 50, 0), Vector3.Zero)[0];
+                shot.Impact(false);
+                ShotHandler.AddShot(shot);
+                TankList.Tanks.ForEach(tank => tank.TakeDamage(1000, false));
+            });
+            GameHost.Until(() => InState(Game.EndOfRoundState), 60);
+        }
     }
 }

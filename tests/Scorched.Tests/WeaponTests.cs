@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Scorched.Actors;
 using Scorched.Actors.Ai;
@@ -353,6 +355,116 @@ namespace Scorched.Tests
                     ShotHandler.Update(Step);
                     Assert.Equal(count, ShotHandler.Shots.Count(s => s.ToString() == name));
                     ShotHandler.Shots.Clear();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Shells that land with no speed along the ground, as they do when fired straight up.
+        /// </summary>
+        [Fact]
+        public void RollersAndBouncersThatLandStraightDownEnd()
+        {
+            InQuietRound(() =>
+            {
+                foreach (string name in new[] { "Roller", "Cruiser", "Cruball", "Crazy 8´s" })
+                {
+                    Shot shot = Fire(G.Player.Tank.Id, name, FlatPatch() + new Vector3(0, 20, 0), new Vector3(0, -1, 0))[0];
+                    // A cruiser rolls on for up to 800 units.
+                    for (int i = 0; i < 9000 && ShotHandler.Shots.Count > 0; i++)
+                        ShotHandler.Update(Step);
+                    Assert.True(ShotHandler.Shots.Count == 0 && !float.IsNaN(shot.Position.X), name + " is still at " + shot.Position);
+                }
+            });
+        }
+
+        [Fact]
+        public void ABlastDamagesATankNearItsEdge()
+        {
+            InQuietRound(() =>
+            {
+                Tank tank = TankList.Tanks[1];
+                Shield shield = tank.Inventory.ActiveShield;
+                tank.Inventory.ActiveShield = null;
+                tank.HitPoints = 50;
+                try
+                {
+                    // 12 from the centre, 9 from the hull: inside the radius of 14, outside the
+                    // radius of 5 that the blast was last drawn with early in its growth.
+                    Shot shot = Shot.CreateShot(0, "Single Shot", tank.PositionNegZ + new Vector3(12, 0, 0), Vector3.Zero)[0];
+                    shot.ExplosionRadius = 5;
+                    shot.Impact(false);
+                    ShotHandler.AddShot(shot);
+                    for (int i = 0; i < 600 && ShotHandler.Shots.Count > 0; i++)
+                        ShotHandler.Update(Step);
+                    Assert.InRange(tank.HitPoints, 1, 49);
+                }
+                finally
+                {
+                    tank.Setup(tank.Position);
+                    tank.Inventory.ActiveShield = shield;
+                }
+            });
+        }
+
+        [Fact]
+        public void ATankSlidesDownhillAndAMoveOntoItsOwnPlaceEnds()
+        {
+            InQuietRound(() =>
+            {
+                Tank tank = TankList.Tanks[1];
+                Vector3 home = tank.Position;
+                try
+                {
+                    // The ground rises with the row, steeper than the slide threshold.
+                    Vector3 centre = FlatPatch();
+                    for (int row = (int)-centre.Z - 30; row <= -centre.Z + 30; row++)
+                        for (int col = (int)centre.X - 30; col <= centre.X + 30; col++)
+                            Terrain.UpdateDirtVertx(row, col, 100f + 2 * (row + centre.Z), Terrain.ColorNormal);
+                    Terrain.UpdateNormals((int)-centre.Z - 31, (int)-centre.Z + 31, (int)centre.X - 31, (int)centre.X + 31);
+                    tank.Setup(new Vector3(centre.X, 103, -centre.Z));
+                    tank.State = Tank.States.Sliding;
+                    for (int i = 0; i < 30; i++)
+                        tank.Update(Step);
+                    Assert.True(tank.Position.Z < -centre.Z - 3 && tank.Position.Y < 97, "slid to " + tank.Position);
+
+                    // Move Tank with the destination on the tank itself.
+                    tank.Setup(tank.Position);
+                    tank.State = Tank.States.Moving;
+                    tank.Update(Step);
+                    tank.Update(Step);
+                    Assert.True(tank.State == Tank.States.Normal && !float.IsNaN(tank.Position.X), tank.State + " at " + tank.Position);
+                }
+                finally
+                {
+                    tank.Setup(home);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Buried deep, a computer player sees every enemy behind steep walls: every total is
+        /// below zero, and it still takes the best of them.
+        /// </summary>
+        [Fact]
+        public void AComputerPlayerTakesTheBestLivingEnemyHoweverLowItsTotal()
+        {
+            InQuietRound(() =>
+            {
+                Tank tank = TankList.Tanks[1];
+                Vector3 home = tank.Position;
+                var ai = new Ai(ref tank, 0.5f, 0.5f);
+                tank.Position = home - new Vector3(0, 1000, 0);
+                try
+                {
+                    int target = (int)typeof(Ai).GetMethod("GetTarget", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ai, null);
+                    var totals = GameFlowTests.Field<Hashtable>(ai, "aggroTable").Cast<DictionaryEntry>().ToDictionary(e => (int)e.Key, e => ((AggroItem)e.Value).Total);
+                    Assert.True(totals.Values.All(total => total < 0), string.Join(", ", totals));
+                    Assert.Equal(totals.OrderByDescending(e => e.Value).First().Key, target);
+                }
+                finally
+                {
+                    tank.Position = home;
                 }
             });
         }
