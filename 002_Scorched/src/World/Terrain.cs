@@ -36,6 +36,10 @@ namespace Scorched.World
         public static DynamicVertexBuffer[] vertexBufferTwo;
         public static bool BuffersDirty;
         private static Thread updateBufferThread;
+        /// <summary>
+        /// Stripes that the update thread built and Draw has not yet put into a buffer.
+        /// </summary>
+        private static VertexPositionNormalColored[][] builtStripes;
         #endregion
 
         public static HeightMap HeightMap;
@@ -106,8 +110,7 @@ namespace Scorched.World
 
             #region Thread
             // Created but not started here; UpdateBuffers starts it the first time it is needed. A
-            // background thread, so a rebuild waiting on the closed game loop cannot keep the
-            // process alive after the game ends.
+            // background thread, so a rebuild cannot keep the process alive after the game ends.
             updateBufferThread = new Thread(UpdateBufferThreadMethod) { IsBackground = true };
             #endregion
         }
@@ -156,6 +159,7 @@ namespace Scorched.World
         #region Draw
         public static void Draw(float fadeLightness)
         {
+            FillBuffers();
             // Until the first buffer update is done there is nothing to draw.
             if (vertexBuffer == null) return;
 
@@ -200,8 +204,8 @@ namespace Scorched.World
 
         #region Update the Buffers
         /// <summary>
-        /// Gibt eine Anfrage an den Updatethread. Dieser wird dann das Buffer, welches 
-        /// gerade nicht im Einsatz ist, mit neuen Daten füllen.
+        /// Gibt eine Anfrage an den Updatethread. Dieser baut die Streifen, mit denen Draw das
+        /// Buffer, welches gerade nicht im Einsatz ist, füllt.
         /// </summary>
         public static void UpdateBuffers()
         {
@@ -223,11 +227,20 @@ namespace Scorched.World
                 // The flag is cleared before the rebuild, so changes made during the rebuild cause
                 // one more pass.
                 BuffersDirty = false;
+                // MonoGame's OpenGL device runs a buffer upload from another thread on the game
+                // thread, one a frame; so this thread builds the stripes and Draw uploads them.
+                builtStripes = HeightMap.GetAsStripes();
+            }
+        }
+        private static void FillBuffers()
+        {
+            VertexPositionNormalColored[][] heightStripes = Interlocked.Exchange(ref builtStripes, null);
+            if (heightStripes != null)
+            {
                 // Fill whichever set is not being drawn, then swap vertexBuffer to it, so the draw
                 // loop never reads a half-written buffer.
                 if (vertexBuffer == vertexBufferOne)
                 {
-                    VertexPositionNormalColored[][] heightStripes = HeightMap.GetAsStripes();
                     if (vertexBufferTwo == null) vertexBufferTwo = new DynamicVertexBuffer[heightStripes.Length];
 
                     for (int i = 0; i < heightStripes.Length; i++)
@@ -249,7 +262,6 @@ namespace Scorched.World
                 }
                 else
                 {
-                    VertexPositionNormalColored[][] heightStripes = HeightMap.GetAsStripes();
                     if (vertexBufferOne == null) vertexBufferOne = new DynamicVertexBuffer[heightStripes.Length];
 
                     for (int i = 0; i < heightStripes.Length; i++)
