@@ -107,7 +107,7 @@ namespace Scorched.Tests
         public void PlayerAimsPicksWeaponAndShieldFiresAndTheComputerPlayersFireToo()
         {
             StartRound();
-            // The terrain is drawn from the buffers that its thread builds.
+            // The terrain is drawn from the buffers filled from the stripes its thread builds.
             GameHost.Until(() => Terrain.vertexBuffer != null);
             Type hud = typeof(global::Scorched.Hud.Hud);
             Tank tank = GameHost.Get(() => Game.Player.Tank);
