@@ -149,7 +149,7 @@ namespace Scorched.Actors.Ai
 
             // If the two powers were almost equal, distDif would blow up, so the total range and
             // last power stand in for the difference.
-            if (Math.Abs(power) < 1 && Math.Abs(lastItem.DistanceOff) > 10)
+            if (Math.Abs(power) < 1)
             {
                 distanceOff = terrainInfo.Distance + lastItem.DistanceOff;
                 power = lastItem.Power;
