@@ -203,6 +203,7 @@ namespace Scorched.Cam
             }
 
             //anti-clock-wise
+            yaw = focusYawDestination + ((yaw - focusYawDestination) % 360 + 540) % 360 - 180;
             float a, b;
             if (yaw >= focusYawDestination)
             {
@@ -365,12 +366,12 @@ namespace Scorched.Cam
                     isMoved = true;
                     if (mouseState.ScrollWheelValue < lastMouseState.ScrollWheelValue)
                     {
-                        // Wheel back zooms out, capped at 1400; zooming in stops at distance 0.
+                        // Wheel back zooms out, capped at 1400; zooming in stops above distance 0.
                         distance += zoomSpeed;
                         if (distance > 1400) distance = 1400;
                     }
                     else 
-                        if(distance - zoomSpeed >= 0)
+                        if(distance - zoomSpeed > 0)
                             distance -= zoomSpeed;
                     Console.WriteLine(distance);
                 }
