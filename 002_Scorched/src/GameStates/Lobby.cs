@@ -833,6 +833,7 @@ namespace Scorched.GameStates
 					else if (result == '\0')
 					{
 						currentTransmission.Remove(0, currentTransmission.Length);
+						currentVisibleTransmission.Remove(0, currentVisibleTransmission.Length);
 						isTyping = false;
 					}
 					else
