@@ -402,7 +402,7 @@ namespace Scorched.GameStates
                 }
                 else if (lastMouseState.ScrollWheelValue > mouseState.ScrollWheelValue)
                 {
-                    ItemClick(1);
+                    currentButtonHover = Buttons.Item0;
                 }
                 else
                 {
@@ -595,7 +595,7 @@ namespace Scorched.GameStates
             // Page-switch rows and Single Shot are excluded from trading, and no click sound plays
             // for them. The price used afterwards comes from the current index, not from
             // selectedItem, so the two must stay in step.
-            if (selectedItem == "<Show shields>" || selectedItem == "<Show weapons>" || selectedItem == "Single Shot")
+            if (selectedItem == "<Show shields>" || selectedItem == "<Show weapons>" || selectedItem == "Single Shot" || selectedItem == "" || doneShopping)
             {
                 return;
             }
