@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -77,27 +78,27 @@ namespace Scorched.Shots
                 }
                 else if (propName == "DistanceLeft")
                 {
-                    DistanceLeft = float.Parse(propValue);
+                    DistanceLeft = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "LastPositionX")
                 {
-                    LastPosition.X = float.Parse(propValue);
+                    LastPosition.X = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "LastPositionY")
                 {
-                    LastPosition.Y = float.Parse(propValue);
+                    LastPosition.Y = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "LastPositionZ")
                 {
-                    LastPosition.Z = float.Parse(propValue);
+                    LastPosition.Z = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "RollerDirection")
                 {
-                    rollerDirection = float.Parse(propValue);
+                    rollerDirection = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "RollerRotate")
                 {
-                    rollerRotate = float.Parse(propValue);
+                    rollerRotate = float.Parse(propValue, CultureInfo.InvariantCulture);
                 }
                 else if (propName == "RollerRotateSign")
                 {
@@ -112,12 +113,12 @@ namespace Scorched.Shots
             sb.Append(SerializeBaseProperties());
             // The keys must match the names parsed in the string constructor.
             sb.Append(string.Format(@"{0}:{1};", "IsRolling", IsRolling));
-            sb.Append(string.Format(@"{0}:{1};", "DistanceLeft", DistanceLeft));
-            sb.Append(string.Format(@"{0}:{1};", "LastPositionX", LastPosition.X));
-            sb.Append(string.Format(@"{0}:{1};", "LastPositionY", LastPosition.Y));
-            sb.Append(string.Format(@"{0}:{1};", "LastPositionZ", LastPosition.Z));
-            sb.Append(string.Format(@"{0}:{1};", "RollerDirection", rollerDirection));
-            sb.Append(string.Format(@"{0}:{1};", "RollerRotate", rollerRotate));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "DistanceLeft", DistanceLeft));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionX", LastPosition.X));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionY", LastPosition.Y));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionZ", LastPosition.Z));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "RollerDirection", rollerDirection));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "RollerRotate", rollerRotate));
             sb.Append(string.Format(@"{0}:{1};", "RollerRotateSign", rollerRotateSign));
 
             return sb.ToString();
