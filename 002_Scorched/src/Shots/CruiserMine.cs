@@ -128,7 +128,7 @@ namespace Scorched.Shots
             }
             else
             {
-                rotation = (float)Math.Acos((double)Vector3.Dot(Vector3.Backward, direction));
+                rotation = (float)(Math.Acos((double)Vector3.Dot(Vector3.Backward, direction)) + Math.PI);
             }
 
             TankList.Mines.Add(new Mine(Position,rotation));
