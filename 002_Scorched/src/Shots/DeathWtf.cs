@@ -225,7 +225,7 @@ namespace Scorched.Shots
             }
             else if (CurrentExplosionTime < (ExplodeGrowthTime + ExplodeClimaxTime))
             {
-                ExplosionEffect.Parameters["invisibleBefore"].SetValue(0);
+                ExplosionEffect.Parameters["invisibleBefore"].SetValue(0.0f);
                 ExplosionEffect.Parameters["invisibleAfter"].SetValue((float)Math.PI);
             }
             else
