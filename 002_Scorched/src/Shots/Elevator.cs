@@ -137,17 +137,17 @@ namespace Scorched.Shots
 					float distance = (float)Math.Sqrt(differenceZ * differenceZ + differenceX * differenceX);
 
 					// Points inside the initial radius count as distance 0 and rise fully. Outside
-					// it, the rise fades out over a further ExplosionMaximumRadius.
+					// it, the rise fades out to zero at ExplosionMaximumRadius.
 					distance -= ExplosionInitialRadius;
 
 					if (distance < 0)
 						distance = 0;
 
-					if (distance <= ExplosionMaximumRadius)
+					if (distance <= ExplosionMaximumRadius - ExplosionInitialRadius)
 					{
-						// A point 6 units beyond the initial radius gets a factor of 1 − 6/12 =
+						// A point 4 units beyond the initial radius gets a factor of 1 − 4/8 =
 						// 0.5.
-						float raiseFactor = 1f - (float)(distance / ExplosionMaximumRadius);
+						float raiseFactor = 1f - (float)(distance / (ExplosionMaximumRadius - ExplosionInitialRadius));
 						affectedPoints.Add(new AfffectedPoint { X = bounderies.X + x, Z = bounderies.Y + z, RaiseFactor = raiseFactor });
 					}
 				}
