@@ -76,6 +76,8 @@ namespace Scorched.Shots
                 // The same magnitude is used for X and Z, so the four children fly out along the
                 // diagonals, one per quadrant, e.g. sin(45°+45°)·0.13 = 0.13.
                 float newX = (float)(Math.Sin(scatterAngle) * scatterXandZSpeed);
+                if (float.IsNaN(newX) || newX == 0f)
+                    newX = scatterXandZSpeed;
                 float newY = scatterYSpread;
 
                 ScatterShot shot1 = new ScatterShot(Shooter, this.Position, new Vector3(newX, newY, newX));
