@@ -8,7 +8,6 @@ using Scorched.Cam;
 
 namespace Scorched.World
 {
-    using static global::Scorched.Scorched;
 	/// <summary>
 	/// Draws a vertical slice of the ground along the line last passed to CalculateHeights, as one
 	/// triangle strip of alternating surface and below-ground vertices.
@@ -34,7 +33,7 @@ namespace Scorched.World
 
 			var dummyTexture = content.Load<Texture2D>(@"Textures\\crossSectionDetail0");
 
-			crossSectionEffect = ContentManager.Load<Effect> (@"Shaders\Terrain\CrossSection");
+			crossSectionEffect = content.Load<Effect> (@"Shaders\Terrain\CrossSection");
 			crossSectionEffect.Parameters["colorTop"].SetValue(new Color(80, 35, 0).ToVector4());
 			crossSectionEffect.Parameters["colorBottom"].SetValue(new Color(0, 0, 0).ToVector4());
 			crossSectionEffect.Parameters["textureScaleDetail0"].SetValue(5f);
@@ -82,7 +81,8 @@ namespace Scorched.World
 			CrossSection.endPoint = endPoint;
 			var normale = endPoint - startPoint;
 			normale.Y = 0;
-			normale.Normalize ();
+			if (normale != Vector3.Zero)
+				normale.Normalize ();
 			normale *= sampleLength;
 			// This only applies if the flattened direction comes out exactly zero; a fallback
 			// direction keeps the sampling loops stepping.
