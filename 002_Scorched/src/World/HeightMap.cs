@@ -135,12 +135,12 @@ namespace Scorched.World
 
         /// <summary>
         /// Builds (wEnd - wStart) columns, each as an even/odd vertex pair; if wEnd is not above
-        /// wStart the row size is zero or negative.
+        /// wStart the row is empty.
         /// </summary>
         private void CreateStripe(int h, int wStart, int wEnd, float y)
         {
             // Two strip vertices per column, e.g. columns 10..20 give 20 entries.
-            int wsize = (wEnd - wStart) * 2;
+            int wsize = Math.Max(0, (wEnd - wStart) * 2);
 
             heightmap[h] = new VertexPositionNormalColored[wsize];
             for (int w = 0; w < wsize; w += 2)
