@@ -20,8 +20,8 @@ namespace Scorched.World
 		}
 		public static void UpdateShadowMap()
 		{
-			// Depth is read but not written while the shadow pass draws.
-			Scorched.GraphicsManager.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;			
+			// Depth is read and written while the shadow pass draws.
+			Scorched.GraphicsManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;			
 			
 			Scorched.GraphicsManager.GraphicsDevice.SetRenderTarget (shadowMap);
 			// At night nothing is drawn and the map stays white.
