@@ -310,13 +310,13 @@ namespace Scorched.World
                 // that holds the point and interpolates linearly across it.
                 if (x - p1.X >= z - p1.Z)
                 {
-                    Vector3 p2 = new Vector3(x2, HeightMap.GetHeight(z2, x1), z1);
-                    return p1.Y + (p3.Y - p1.Y) * (z - p1.Z) / (p3.Z - p1.Z) + (p2.Y - p1.Y) * (x - p1.X) / (p2.X - p1.X);
+                    Vector3 p2 = new Vector3(x2, HeightMap.GetHeight(z1, x2), z1);
+                    return p1.Y + (p3.Y - p2.Y) * (z - p1.Z) / (p3.Z - p2.Z) + (p2.Y - p1.Y) * (x - p1.X) / (p2.X - p1.X);
                 }
                 else
                 {
-                    Vector3 p2 = new Vector3(x1, HeightMap.GetHeight(z1, x2), z2);
-                    return p1.Y + (p3.Y - p1.Y) * (x - p1.X) / (p3.X - p1.X) + (p2.Y - p1.Y) * (z - p1.Z) / (p2.Z - p1.Z);
+                    Vector3 p2 = new Vector3(x1, HeightMap.GetHeight(z2, x1), z2);
+                    return p1.Y + (p3.Y - p2.Y) * (x - p1.X) / (p3.X - p2.X) + (p2.Y - p1.Y) * (z - p1.Z) / (p2.Z - p1.Z);
                 }
             }
         }
