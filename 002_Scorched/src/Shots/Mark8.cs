@@ -105,6 +105,10 @@ namespace Scorched.Shots
 
             Vector3 scatterVector = new Vector3(Speed.X, Speed.Y, Speed.Z);
             scatterVector.Y = 0;
+            if (scatterVector.LengthSquared() == 0f)
+            {
+                scatterVector = Vector3.UnitX;
+            }
             scatterVector.Normalize();
             float angle = 0f;
 
