@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -530,6 +531,10 @@ namespace Scorched.Network
         private static void HandleActiveShots(ActiveShots message)
         {
             var shots = message.SerializedShots.Split(new[] { "!" }, StringSplitOptions.RemoveEmptyEntries);
+            // Shots are written and read in the invariant culture, so peers with other decimal
+            // separators read the same numbers.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             foreach (var shot in shots)
             {
                 if (shot != "")
@@ -538,6 +543,7 @@ namespace Scorched.Network
                     ShotHandler.Shots.Add(shotObj);
                 }
             }
+            CultureInfo.CurrentCulture = culture;
 
             Scorched.MainMenuState.GotShotHandler = true;
 
@@ -859,10 +865,13 @@ namespace Scorched.Network
         public static void SendActiveShots(short sendToSlot = -1)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             foreach (var shot in ShotHandler.Shots)
             {
                 sb.Append(shot.Serialize()).Append("!");
             }
+            CultureInfo.CurrentCulture = culture;
 
             NetOutgoingMessage outMsg;
             var message = new ActiveShots
