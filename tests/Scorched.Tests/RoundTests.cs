@@ -79,6 +79,10 @@ namespace Scorched.Tests
             OpenShop();
             object shop = Game.ShopState;
             Tank tank = GameHost.Get(() => Game.Player.Tank);
+            // Buy before any row is picked buys nothing.
+            var before = GameHost.Get(() => (tank.Money, tank.Inventory.Shots.Count));
+            ClickOn(shop, "rectBuy");
+            GameHost.Run(() => Assert.Equal(before, (tank.Money, tank.Inventory.Shots.Count)));
             Rectangle bigShot = GameHost.Get(() => Field<Rectangle[]>(shop, "rectItems")[2]);
             GameHost.Click(bigShot.Center.X, bigShot.Center.Y);
             var (money, count) = GameHost.Get(() => (tank.Money, tank.Inventory.GetItemCount("Big Shot")));

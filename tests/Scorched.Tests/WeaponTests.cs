@@ -442,6 +442,35 @@ namespace Scorched.Tests
             });
         }
 
+        [Fact]
+        public void TheGroundBetweenGridPointsLiesOnTheTwoTrianglesOfItsCell()
+        {
+            InQuietRound(() =>
+            {
+                Vector3 centre = FlatPatch();
+                int row = (int)-centre.Z, col = (int)centre.X;
+                Terrain.UpdateDirtVertx(row, col + 1, 40f, Terrain.ColorNormal);
+                Terrain.UpdateDirtVertx(row + 1, col, 50f, Terrain.ColorNormal);
+                Terrain.UpdateDirtVertx(row + 1, col + 1, 60f, Terrain.ColorNormal);
+                Assert.Equal(30f + 10 * 0.75f + 20 * 0.25f, Height(new Vector3(col + 0.75f, 0, -row - 0.25f)), 3);
+                Assert.Equal(30f + 20 * 0.75f + 10 * 0.25f, Height(new Vector3(col + 0.25f, 0, -row - 0.75f)), 3);
+            });
+        }
+
+        /// <summary>
+        /// Two remembered shots of one power that missed by the same few units.
+        /// </summary>
+        [Fact]
+        public void AComputerPlayerThatMissedTwiceAlikeAimsWithAPowerItCanFire()
+        {
+            InQuietRound(() =>
+            {
+                var shot = new MemoryItem { Angle = 45, Power = 60, DistanceOff = 8 };
+                AimInfo aim = AimUtil.TakeAim(0, new TerrainInfo { Distance = 200 }, shot, shot, 0f, new Random(1));
+                Assert.InRange(aim.Power, 1, 99);
+            });
+        }
+
         /// <summary>
         /// Buried deep, a computer player sees every enemy behind steep walls: every total is
         /// below zero, and it still takes the best of them.
