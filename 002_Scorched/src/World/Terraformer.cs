@@ -119,9 +119,9 @@ namespace Scorched.World
             }
         }
         /// <summary>
-        /// Logistic curve in x, divided by c. With a &gt; 1 and b &gt; 0 it falls as x goes from 0
-        /// to 1. For a = 2, b = 10, x = 0.5 it gives 0.5 / c. At x = 0 it is near 1 / c, so the
-        /// peak tops out at about hillMaxHeight * hillHeight / hillRadius.
+        /// Logistic curve in x, divided by c. With 0 &lt; a &lt; 1 (pointyness) and b &gt; 0 it
+        /// falls as x goes from 0 to 1. Any a and b give 0.5 / c at x = 0.5. At x = 0 it is near
+        /// 1 / c, so the peak tops out at about hillMaxHeight * hillHeight / hillRadius.
         /// </summary>
         private static double CurveFunction(double x, double a, double b, double c)
         {
