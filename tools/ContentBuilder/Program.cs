@@ -4,8 +4,8 @@ using System.IO;
 namespace ContentBuilder
 {
     /// <summary>
-    /// Builds the game's placeholder content: reads 002_Scorched/ContentSource and writes the
-    /// .xnb files (and the files they point at) into 002_Scorched/Content, or the folder given.
+    /// Builds the game's placeholder content: reads Scorched/ContentSource and writes the
+    /// .xnb files (and the files they point at) into Scorched/Content, or the folder given.
     /// The game's build runs it. Usage: dotnet run --project tools/ContentBuilder [root [output]]
     /// </summary>
     static class Program
@@ -13,8 +13,8 @@ namespace ContentBuilder
         static void Main(string[] args)
         {
             string root = args.Length > 0 ? args[0] : Directory.GetCurrentDirectory();
-            string source = Path.Combine(root, "002_Scorched", "ContentSource");
-            string output = args.Length > 1 ? args[1] : Path.Combine(root, "002_Scorched", "Content");
+            string source = Path.Combine(root, "Scorched", "ContentSource");
+            string output = args.Length > 1 ? args[1] : Path.Combine(root, "Scorched", "Content");
             Textures.Build(source, output);
             Audio.Build(source, output);
             Models.Build(source, output);
