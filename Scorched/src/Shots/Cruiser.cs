@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -78,27 +77,27 @@ namespace Scorched.Shots
                 }
                 else if (propName == "DistanceLeft")
                 {
-                    DistanceLeft = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    DistanceLeft = float.Parse(propValue);
                 }
                 else if (propName == "LastPositionX")
                 {
-                    LastPosition.X = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    LastPosition.X = float.Parse(propValue);
                 }
                 else if (propName == "LastPositionY")
                 {
-                    LastPosition.Y = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    LastPosition.Y = float.Parse(propValue);
                 }
                 else if (propName == "LastPositionZ")
                 {
-                    LastPosition.Z = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    LastPosition.Z = float.Parse(propValue);
                 }
                 else if (propName == "RollerDirection")
                 {
-                    rollerDirection = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    rollerDirection = float.Parse(propValue);
                 }
                 else if (propName == "RollerRotate")
                 {
-                    rollerRotate = float.Parse(propValue, CultureInfo.InvariantCulture);
+                    rollerRotate = float.Parse(propValue);
                 }
                 else if (propName == "RollerRotateSign")
                 {
@@ -113,12 +112,12 @@ namespace Scorched.Shots
             sb.Append(SerializeBaseProperties());
             // The keys must match the names parsed in the string constructor.
             sb.Append(string.Format(@"{0}:{1};", "IsRolling", IsRolling));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "DistanceLeft", DistanceLeft));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionX", LastPosition.X));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionY", LastPosition.Y));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "LastPositionZ", LastPosition.Z));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "RollerDirection", rollerDirection));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0}:{1};", "RollerRotate", rollerRotate));
+            sb.Append(string.Format(@"{0}:{1};", "DistanceLeft", DistanceLeft));
+            sb.Append(string.Format(@"{0}:{1};", "LastPositionX", LastPosition.X));
+            sb.Append(string.Format(@"{0}:{1};", "LastPositionY", LastPosition.Y));
+            sb.Append(string.Format(@"{0}:{1};", "LastPositionZ", LastPosition.Z));
+            sb.Append(string.Format(@"{0}:{1};", "RollerDirection", rollerDirection));
+            sb.Append(string.Format(@"{0}:{1};", "RollerRotate", rollerRotate));
             sb.Append(string.Format(@"{0}:{1};", "RollerRotateSign", rollerRotateSign));
 
             return sb.ToString();
