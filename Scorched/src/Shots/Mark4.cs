@@ -200,7 +200,8 @@ namespace Scorched.Shots
             Vector3 origSpeed = Speed;
 
             Vector3 scatterVector = new Vector3(Speed.X, Speed.Y, Speed.Z);
-            // A purely vertical velocity has no horizontal direction once Y is zeroed, so any axis will do.
+            // A purely vertical velocity has no horizontal direction once Y is zeroed, so any axis
+            // will do.
             scatterVector.Y = 0;
             if (scatterVector.LengthSquared() == 0f)
             {
