@@ -63,6 +63,39 @@ namespace Scorched.Tests
         }
 
         [Fact]
+        public void ANewResolutionFromTheOptionsPlacesTheMenuForTheNewSize()
+        {
+            BackToTheMenu();
+            object menu = GameHost.Get(() => Field<object>(Game.MainMenuState, "mainMenu"));
+            try
+            {
+                ChooseResolution(menu, "rectRight");
+                GameHost.Run(() =>
+                {
+                    Assert.Equal(1152, Game.GraphicsManager.GraphicsDevice.Viewport.Width);
+                    Assert.Equal((1152 - 630) / 2, Field<Rectangle>(menu, "rectFindGame").X);
+                });
+            }
+            finally
+            {
+                ChooseResolution(menu, "rectLeft");
+            }
+        }
+
+        /// <summary>
+        /// Options, one step with an arrow (the list starts at 1024x768 and holds what fits the
+        /// screen), Done.
+        /// </summary>
+        static void ChooseResolution(object menu, string arrow)
+        {
+            ClickOn(menu, "rectOptions");
+            GameHost.Until(() => Field<object>(menu, "settingsState").ToString() == "Open");
+            ClickOn(menu, arrow);
+            ClickOn(menu, "rectDone");
+            GameHost.Until(() => Field<object>(menu, "settingsState").ToString() == "Closed");
+        }
+
+        [Fact]
         public void NameAndColourFromTheMenuReachTheRequestAndTheTank()
         {
             var (server, port) = NetworkMessagesTests.Listen();

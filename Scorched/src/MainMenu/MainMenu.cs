@@ -895,6 +895,7 @@ namespace Scorched.MainMenu
                 // After ApplyChanges, content, HUD, camera and the states built at startup are
                 // recreated, because they capture the screen size when they are built.
                 LoadContent();
+                LoadRectangles();
                 planet.SetScale();
                 Hud.Hud.Setup();
                 Hud.Hud.Player = Scorched.Player;
