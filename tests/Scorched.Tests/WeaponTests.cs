@@ -203,6 +203,26 @@ namespace Scorched.Tests
                 Vector3 side = centre + new Vector3(6, 0, 0);
                 Assert.True(Height(centre) > 31 && Height(centre) < 36 && Math.Abs(Height(side) - Height(centre)) < 0.1f, Height(centre) + " " + Height(side));
                 Assert.Equal(Terrain.ColorLava, Terrain.GetColor(side.X, side.Z));
+            }, () =>
+            {
+                // A dead-end channel falls 2 a cell from the landing cell along X; one cell the
+                // other way is a pit 1 deep; all else is a wall at 40. Nothing is raised before
+                // the lava has run to the channel's end.
+                Vector3 centre = FlatPatch();
+                int row = (int)-centre.Z, col = (int)centre.X;
+                for (int z = row - 30; z <= row + 30; z++)
+                    for (int x = col - 30; x <= col + 30; x++)
+                        Terrain.UpdateDirtVertx(z, x, x == col - 1 && z == row ? 29f : x >= col && x <= col + 10 && z == row ? 31f - 2 * (x - col) : 40f, Terrain.ColorNormal);
+                Terrain.UpdateDirtVertx(row, col, 30f, Terrain.ColorNormal);
+                Terrain.UpdateNormals(row - 31, row + 31, col - 31, col + 31);
+                ShotHandler.AddShots(Shot.CreateShot(G.Player.Tank.Id, "Lava", centre + new Vector3(0.3f, 20, -0.3f), new Vector3(0.01f, -1, 0)));
+                Vector3 end = centre + new Vector3(10, 0, 0);
+                for (int i = 0; i < 1200 && Terrain.GetColor(end.X, end.Z) == Terrain.ColorNormal; i++)
+                    ShotHandler.Update(Step);
+                Assert.NotEqual(Terrain.ColorNormal, Terrain.GetColor(end.X, end.Z));
+                Assert.Equal(new[] { 29f, 29f }, new[] { Height(centre + new Vector3(-1, 0, 0)), Height(centre + new Vector3(1, 0, 0)) });
+                for (int i = 0; i < 2400 && ShotHandler.Shots.Count > 0; i++)
+                    ShotHandler.Update(Step);
             });
         }
 
@@ -367,7 +387,7 @@ namespace Scorched.Tests
         {
             InQuietRound(() =>
             {
-                foreach (string name in new[] { "Roller", "Cruiser", "Cruball", "Crazy 8´s" })
+                foreach (string name in new[] { "Roller", "Cruiser", "Cruball", "Crazy 8´s", "Slingshot" })
                 {
                     Shot shot = Fire(G.Player.Tank.Id, name, FlatPatch() + new Vector3(0, 20, 0), new Vector3(0, -1, 0))[0];
                     // A cruiser rolls on for up to 800 units.
@@ -375,6 +395,29 @@ namespace Scorched.Tests
                         ShotHandler.Update(Step);
                     Assert.True(ShotHandler.Shots.Count == 0 && !float.IsNaN(shot.Position.X), name + " is still at " + shot.Position);
                 }
+            });
+        }
+
+        /// <summary>
+        /// Walls, a mine and a tracer set down with no speed along the ground stand as they do for
+        /// a shell flying along X.
+        /// </summary>
+        [Fact]
+        public void WallsMinesAndTracersThatLandStraightDownStandAsForAShellAlongX()
+        {
+            InQuietRound(() =>
+            {
+                foreach (string name in new[] { "Defense Wall", "Morph Wall" })
+                {
+                    Vector3 centre = FlatPatch();
+                    Fire(G.Player.Tank.Id, name, centre + new Vector3(0, 20, 0), new Vector3(0, -1, 0));
+                    Assert.True(Height(centre + new Vector3(0, 0, 5)) > 35 && Height(centre + new Vector3(8, 0, 0)) == 30, name);
+                }
+                Vector3 ground = FlatPatch() + new Vector3(0, 20, 0);
+                Fire(G.Player.Tank.Id, "Cruiser Mine", ground, new Vector3(0, -1, 0));
+                Fire(G.Player.Tank.Id, "Tracer", ground, new Vector3(0, -1, 0));
+                Assert.Equal(MathHelper.PiOver2, TankList.Mines.Last().Rotate);
+                Assert.Equal(MathHelper.PiOver2, GameFlowTests.Field<float>(TankList.Tracers.Last(), "rotate"));
             });
         }
 

@@ -114,9 +114,8 @@ namespace Scorched.Shots
         {
             Vector3 direction = speed;
             direction.Y = 0;
-            // With no horizontal speed this normalizes a zero vector, and the resulting rotation
-            // is undefined.
-            direction.Normalize();
+            // With no horizontal speed the direction stays zero, and the mine gets a quarter turn.
+            if (direction != Vector3.Zero) direction.Normalize();
             
             float rotation;
 

@@ -123,8 +123,9 @@ namespace Scorched.Shots
 
 			// wall normale
 			Vector3 normale = new Vector3(-1f*speed.Z, 0f, speed.X);
-			// Perpendicular to the shot's horizontal velocity. With purely vertical velocity this
-			// has zero length and the wall points are not usable.
+			// Perpendicular to the shot's horizontal velocity. With purely vertical velocity the
+			// wall stands as for a shot along X.
+			if (normale == Vector3.Zero) normale = Vector3.UnitZ;
 			normale.Normalize();
 
 			Vector3 wallStart = this.Position + normale*width;

@@ -58,8 +58,9 @@ namespace Scorched.Shots
             // Forward or Backward as the reference because Acos alone gives no sign.
             Vector3 n = speed;
             n.Y = 0;
-            // A shot with no horizontal speed gives a zero vector here and a NaN rotation.
-            n.Normalize();
+            // A shot with no horizontal speed keeps a zero vector here and a quarter turn, as for
+            // a shot along X.
+            if (n != Vector3.Zero) n.Normalize();
 
             if (speed.X <= 0)
             {
@@ -86,7 +87,7 @@ namespace Scorched.Shots
 
             Vector3 n = speed;
             n.Y = 0;
-            n.Normalize();
+            if (n != Vector3.Zero) n.Normalize();
 
             if (speed.X <= 0)
             {
@@ -296,6 +297,7 @@ namespace Scorched.Shots
             // the shot's path.
             Vector3 stripDir = new Vector3(-1 * speed.Z, 0f, speed.X);
 
+            if (stripDir == Vector3.Zero) stripDir = Vector3.UnitZ;
             stripDir.Normalize();
             Vector3 left = Position + (stripDir * width);
             Vector3 right = Position - (stripDir * width);

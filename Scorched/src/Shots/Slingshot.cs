@@ -51,6 +51,7 @@ namespace Scorched.Shots
             // Reverses the horizontal heading before normalizing; the rest is the same as
             // Cruiser.StartRolling.
             speed *= -1;
+            if (speed == Vector3.Zero) speed = Vector3.UnitX;
             speed.Normalize();
             speed *= Configuration.RollerSpeed;
             rollerDirection = (float)Math.Atan(speed.X / speed.Z);

@@ -69,8 +69,8 @@ namespace Scorched.Shots
         {
             var newDirection = this.speed;
             newDirection.Y = 0;
-            // A purely vertical speed would make this zero-length vector normalize to NaN.
-            newDirection.Normalize();
+            // A purely vertical speed leaves the direction zero, and the tracer gets a quarter turn.
+            if (newDirection != Vector3.Zero) newDirection.Normalize();
 
             float rot;
             // Acos only gives 0 to pi, so the sign of X picks the reference axis to cover both

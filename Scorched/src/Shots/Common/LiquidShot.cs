@@ -350,8 +350,6 @@ namespace Scorched.Shots.Common
                     lowestPointHeight = Terrain.GetHeight(lowestPoints[0].Z * -1, lowestPoints[0].X);
                 }
 
-                // pointChanged is overwritten on every cell, so after the loop it reflects only
-                // the last cell processed.
                 pointChanged = SpreadLiquid(pts[i], timeElapsed);
 
                 if (pointChanged)
@@ -367,7 +365,7 @@ namespace Scorched.Shots.Common
 
             // Raise only when spreading has stalled, so the liquid first runs downhill and only
             // then pools.
-            if (!pointChanged)
+            if (noOfSpreads == 0)
             {
                 if (lowestPoints.Count == 0)
                 {
